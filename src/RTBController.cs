@@ -1,0 +1,30 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Input;
+using System.Windows.Media.Animation;
+
+namespace USHistoryFlashcards
+{
+    public class RTBController
+    {
+        private RichTextBox _rtb;
+
+        private void RTB_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            // disallow left mouse button
+            // otherwise danger of messing up RTB formatting
+            e.Handled = true;
+        }
+        // unfortunately Silverlight doesn't provide RTB context menu
+        // so create our own context menu
+        private void RTB_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            // A new menu is built on every right click, bound to this text box.
+            RTBContextMenu RTBcontextMenu = new RTBContextMenu(_rtb);
+            // Position is taken relative to the root visual so the menu opens under the pointer
+            // wherever the text box sits.
+            RTBcontextMenu.Show(e.GetPosition(Application.Current.RootVisual));
+        }
+    }
+}

@@ -1,0 +1,118 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Collections.Generic;
+
+namespace USHistoryFlashcards
+{
+    /// <summary>
+    /// TreeView with ability to begin editing a node
+    /// </summary>
+    public class TreeViewEx : TreeView
+    {
+        private string originalText;
+        List<EditingBase> selectedItems;
+
+        private bool ctrlDown { get { return KeyboardTools.IsKeyDown(ModifierKeys.Control); } }
+
+        public new object SelectedItem
+        {
+            get { return base.SelectedItem; }
+            set
+            {
+                if (base.SelectedItem != value)
+                {
+                    // Selection is driven through the item's container; an item with no generated
+                    // container would leave this null.
+                    TreeViewItem selTreeViewItem = this.GetContainerFromItem(value);
+                    selTreeViewItem.IsSelected = true;
+                }
+            }
+        }
+        public System.Collections.IList SelectedItems
+        {
+            // Nothing in this class fills this list, so callers can get null.
+            get { return selectedItems; }
+        }
+        /// <summary>
+        /// Left empty so the base selection-changed handling and its event do not run.
+        /// </summary>
+        protected override void OnSelectedItemChanged(RoutedPropertyChangedEventArgs<object> e)
+        {
+        }
+        /// Can't use the KeyDown because the textbox will capture the key before the 
+        /// treeview see it. So instead, KeyUp
+        protected override void OnKeyUp(KeyEventArgs e)
+        {
+            base.OnKeyUp(e);
+            // F2 starts editing the selected node.
+            if (e.Key == Key.F2)
+                BeginEdit();
+        }
+        public void BeginEdit()
+        {
+            EditingBase editable1;
+            editable1 = SelectedItem as EditingBase;
+
+            if (editable1 != null)
+            {
+                // The item is flagged as editing first so its template can show the text box
+                // before it is searched for.
+                editable1.IsEditing = true;
+            }
+            if (SelectedItem != null)
+            {
+                TreeViewItem selectedTreeViewItem = this.GetContainerFromItem(SelectedItem);
+                TextBox textBox = VisualHelper.FindVisualChild<TextBox>(selectedTreeViewItem);
+                if (textBox != null)
+                {
+                    // Kept so Escape can put the text back.
+                    originalText = textBox.Text;
+                    // Places the caret at the end of the existing text.
+                    textBox.SelectionStart = textBox.Text.Length;
+                    // Handlers are attached per edit and removed in EndEdit, so each edit must end
+                    // once or they pile up.
+                    textBox.KeyUp += new KeyEventHandler(TextBox_KeyUp);
+                    textBox.LostFocus += new RoutedEventHandler(TextBox_LostFocus);
+                    textBox.Focus();
+                }
+            }
+        }
+        /// <summary>
+        /// Cleanup for the text box when done editing
+        /// </summary>
+        private void EndEdit(TextBox textBox, bool accept = true)
+        {
+            (textBox.GetBindingExpression(TextBox.TextProperty).DataItem as EditingBase).IsEditing = false;
+            // Accepting pushes the typed text to the bound item; rejecting restores the text saved
+            // when editing began.
+            if (accept)
+                textBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+            else
+                textBox.Text = originalText;
+
+            // Unhooking keeps a later focus loss from ending an edit that is already finished.
+            textBox.LostFocus -= new RoutedEventHandler(TextBox_LostFocus);
+            textBox.KeyUp -= new KeyEventHandler(TextBox_KeyUp);
+        }
+        private void TextBox_KeyUp(object sender, KeyEventArgs e)
+        {
+            // Escape discards the change and Enter keeps it; other keys leave editing open.
+            if (e.Key == Key.Escape)
+            {
+                EndEdit(sender as TextBox, false);
+            }
+            else if (e.Key == Key.Enter)
+            {
+                EndEdit(sender as TextBox, true);
+            }
+        }
+        private void TextBox_LostFocus(object sender, RoutedEventArgs e)
+        {
+            // Leaving the box counts as accepting the change.
+            EndEdit(sender as TextBox, true);
+        }
+
+    }
+}
