@@ -72,6 +72,15 @@ namespace USHistoryFlashcards
         public CardSearchWindow()
         {
             InitializeComponent();
+
+            m_Results = new List<SearchResult>();
+
+            m_Worker = new BackgroundWorker();
+            m_Worker.WorkerReportsProgress = true;
+            m_Worker.WorkerSupportsCancellation = true;
+            m_Worker.DoWork += new DoWorkEventHandler(Worker_DoWork);
+            m_Worker.ProgressChanged += new ProgressChangedEventHandler(Worker_ProgressChanged);
+            m_Worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(Worker_RunWorkerCompleted);
         }
 
         public void Search(string pattern)
@@ -352,6 +361,9 @@ namespace USHistoryFlashcards
             }
 
             SearchProgress.Visibility = Visibility.Collapsed;
+            // The same list is bound again after every search: clearing the source first makes the
+            // grid read its rows anew.
+            Results.ItemsSource = null;
             Results.ItemsSource = m_Results;
             ResultCount.Text = m_Results.Count.ToString();
 
