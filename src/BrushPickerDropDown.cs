@@ -28,6 +28,14 @@ namespace USHistoryFlashcards{
 		private EventHandler customDropDownClosed = null;
 
         /// <summary>
+        /// Creates the control; its template comes from themes/Generic.xaml.
+        /// </summary>
+        public BrushPickerDropDown()
+        {
+            DefaultStyleKey = typeof(BrushPickerDropDown);
+        }
+
+        /// <summary>
 		/// Fires when the selected brush changes.
         /// </summary>
 		public event SelectedBrushChangedHandler SelectedBrushChanged
@@ -360,5 +368,14 @@ namespace USHistoryFlashcards{
 		/// The selected brush
 		/// </summary>
 		public readonly Brush SelectedBrush;
+
+		/// <summary>
+		/// Creates the event arguments for the given brush.
+		/// </summary>
+		/// <param name="selectedBrush">The selected brush</param>
+		public SelectedBrushEventArgs(Brush selectedBrush)
+		{
+			SelectedBrush = selectedBrush;
+		}
 	}
 }

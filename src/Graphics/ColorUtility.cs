@@ -15,7 +15,7 @@ namespace USHistoryFlashcards.Graphics
         {
             // Scales a 0..1 position so each of the six hue segments spans 255 steps; 0.5 gives
             // 765, which lands in segment 3 with a rising offset of 0.
-            position *= 6;
+            position *= 6 * 255;
             byte rising = (byte)(position % 255);
             byte falling = (byte)(255 - rising);
             // Segment 6 is reached only at position 1.0 and repeats segment 0, so both ends of the
