@@ -386,6 +386,15 @@ namespace USHistoryFlashcards
 				return;
 			}
 
+			// Cards go under the set's Cards element, where the loader looks; it is created when
+			// missing.
+			XElement cardsElement = setElement.Element("Cards");
+			if (cardsElement == null)
+			{
+				cardsElement = new XElement("Cards");
+				setElement.Add(cardsElement);
+			}
+
 			using (StreamReader sr = new StreamReader(stream))
 			{
 				string s = String.Empty;
@@ -405,8 +414,8 @@ namespace USHistoryFlashcards
 						// stays in the card text.
 						s = s.Remove(0, 2).TrimStart(new char[] { ' ' });
 
-						// Each imported card holds two TextAsset children in order: front first,
-						// then back.
+						// Each imported card holds two TEXT assets in order: assetFront first, then
+						// assetBack, each filling the whole canvas.
 						XElement cardElement = XElement.Parse(
 							"<Card>" +
 							"</Card>");
@@ -424,7 +433,7 @@ namespace USHistoryFlashcards
 
 						// Create front text asset and put in card
 						XElement frontElement = XElement.Parse(
-							"<TextAsset></TextAsset>");
+							"<assetFront left=\"0\" top=\"0\" width=\"1\" height=\"1\"></assetFront>");
 						// The RichTextBox is used only to carry paragraphs into SaveTextAsset. It
 						// is never shown.
 						Storage.SaveTextAsset(frontElement, pasteArea);
@@ -469,12 +478,12 @@ namespace USHistoryFlashcards
 
 						// Create back text asset and put in card
 						XElement backElement = XElement.Parse(
-							"<TextAsset></TextAsset>");
+							"<assetBack left=\"0\" top=\"0\" width=\"1\" height=\"1\"></assetBack>");
 						Storage.SaveTextAsset(backElement, pasteArea);
 						cardElement.Add(backElement);
 
 						// Add card to card set
-						setElement.Add(cardElement);
+						cardsElement.Add(cardElement);
 					}
 
 					// The loop ends only when the reader reports end of stream. Lines before the
@@ -485,7 +494,7 @@ namespace USHistoryFlashcards
 					}
 				}
 
-				// Saves all storage once, after every card has been added to the set element.
+				// Saves all storage once, after every card has been added to the set's Cards.
 				Storage.Save();
 			}
 		}

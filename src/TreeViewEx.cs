@@ -12,7 +12,7 @@ namespace USHistoryFlashcards
     public class TreeViewEx : TreeView
     {
         private string originalText;
-        List<EditingBase> selectedItems;
+        List<EditingBase> selectedItems = new List<EditingBase>();
 
         private bool ctrlDown { get { return KeyboardTools.IsKeyDown(ModifierKeys.Control); } }
 
@@ -23,23 +23,46 @@ namespace USHistoryFlashcards
             {
                 if (base.SelectedItem != value)
                 {
-                    // Selection is driven through the item's container; an item with no generated
-                    // container would leave this null.
+                    // Selection is driven through the item's container. A set in a collapsed group
+                    // has none until the group is expanded and laid out.
                     TreeViewItem selTreeViewItem = this.GetContainerFromItem(value);
-                    selTreeViewItem.IsSelected = true;
+                    CardSet cardSet = value as CardSet;
+                    if (selTreeViewItem == null && cardSet != null)
+                    {
+                        TreeViewItem parentTreeViewItem = this.GetContainerFromItem(cardSet.CardGroup);
+                        parentTreeViewItem.IsExpanded = true;
+                        parentTreeViewItem.UpdateLayout();
+                        selTreeViewItem = this.GetContainerFromItem(value);
+                    }
+                    if (selTreeViewItem != null)
+                        selTreeViewItem.IsSelected = true;
                 }
             }
         }
         public System.Collections.IList SelectedItems
         {
-            // Nothing in this class fills this list, so callers can get null.
+            // Filled by OnSelectedItemChanged: the items whose IsSelected is set.
             get { return selectedItems; }
         }
         /// <summary>
-        /// Left empty so the base selection-changed handling and its event do not run.
+        /// Tracks the selected items: a plain click replaces the selection, a click with Ctrl
+        /// held adds the item to it. IsSelected is set on each item, then the event is raised.
         /// </summary>
         protected override void OnSelectedItemChanged(RoutedPropertyChangedEventArgs<object> e)
         {
+            if (!ctrlDown)
+            {
+                foreach (EditingBase item in selectedItems)
+                    item.IsSelected = false;
+                selectedItems.Clear();
+            }
+            EditingBase newItem = e.NewValue as EditingBase;
+            if (newItem != null && !selectedItems.Contains(newItem))
+            {
+                newItem.IsSelected = true;
+                selectedItems.Add(newItem);
+            }
+            base.OnSelectedItemChanged(e);
         }
         /// Can't use the KeyDown because the textbox will capture the key before the 
         /// treeview see it. So instead, KeyUp
