@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Controls.Navigation;
 using System.Windows.Resources;
 using System.Xml.Linq;
 
@@ -34,6 +33,8 @@ namespace USHistoryFlashcards
             IsOpen = true;
             Location = location;
             Init();
+            // Keeps the overlay covering the plug-in while the dialog shows.
+            Application.Current.Host.Content.Resized += Content_Resized;
             popup.IsOpen = true;
         }
 
@@ -43,6 +44,7 @@ namespace USHistoryFlashcards
         public void Close()
         {
             IsOpen = false;
+            Application.Current.Host.Content.Resized -= Content_Resized;
             // Close may run before any Show, when no popup exists yet.
             if (popup != null)
                 popup.IsOpen = false;

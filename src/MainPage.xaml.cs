@@ -4,8 +4,6 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Browser;
-using USHistoryFlashcards.Storage;
-using VideoPlayer.Resources;
 using Telerik.Windows.Controls;
 
 

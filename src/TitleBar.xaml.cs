@@ -11,6 +11,10 @@ namespace USHistoryFlashcards
     {
         DateTime? _WindowMoveTimer = null;
 
+        public TitleBar()
+        {
+            InitializeComponent();
+        }
 
         void BtnCloseApp_Click(object sender, RoutedEventArgs e)
         {
