@@ -11,11 +11,31 @@ namespace USHistoryFlashcards
 {
     public class App : Application
     {
+        /// <summary>
+        /// Storage locations: the library file and its folder, the import folder, and the folder of
+        /// restore points in backup storage.
+        /// </summary>
+        public const string CONTENT_DIR = "data/";
+        public const string DATA_FILENAME = CONTENT_DIR + "Content.xml";
+        public const string DATA_DIR = "data";
+        public const string IMPORT_DIR = "data";
+        public const string RESTORE_APP_DIRECTORY = "Backups";
+
         private bool _contentLoaded;
         private Window _mainWindow;
         private MACAddressManager myInstance;
 
         private MacTest MacName;
+
+        public App()
+        {
+            this.Startup += this.Application_Startup;
+            this.Exit += this._application_Exit;
+            this.UnhandledException += this._application_UnhandledException;
+
+            InitializeComponent();
+        }
+
         /// <summary>
         /// InitializeComponent
         /// </summary>
@@ -159,6 +179,12 @@ namespace USHistoryFlashcards
             }
 
             //There is a working version of application so lets load the main view
+            // The size stored when the window last closed is applied as the main view opens.
+            if (IsolatedStorageSettings.ApplicationSettings.Contains("Width") && IsolatedStorageSettings.ApplicationSettings.Contains("Height"))
+            {
+                _mainWindow.Width = (double)IsolatedStorageSettings.ApplicationSettings["Width"];
+                _mainWindow.Height = (double)IsolatedStorageSettings.ApplicationSettings["Height"];
+            }
             RootVisual = new MainPage();
             // The closing handler is attached only once MainPage is the root, so the earlier close
             // for an update is never intercepted by the save prompt.

@@ -21,6 +21,14 @@ namespace USHistoryFlashcards
         #endregion
 
         public event PropertyChangedEventHandler PropertyChanged;
+        /// <summary>
+        /// Face of the given card element, front or back
+        /// </summary>
+        public CardFace(XElement cardElement, bool isFront)
+        {
+            element = cardElement;
+            IsFront = isFront;
+        }
         #region Public Properties
         /// <summary>
         /// Face name

@@ -19,6 +19,17 @@ namespace USHistoryFlashcards
 
         #endregion //State
 
+        #region Constructors
+
+        public CardGroup(XElement storageElement)
+            : base(storageElement)
+        {
+            m_cardSets = new ObservableCollection<CardSet>();
+            PropertyChanged += OnStatePropertyChanged;
+        }
+
+        #endregion //Constructors
+
         #region Private Methods
 
         private void OnStatePropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -54,15 +65,14 @@ namespace USHistoryFlashcards
         {
             get
             {
-                // The XML is read once, on first access; sets added before that are placed ahead
-                // of the loaded ones.
+                // The XML is read once, on first access; a set added before that is in the XML
+                // as well, so it would be listed twice (Storage.Load and the tree read it first).
                 if (m_cardSetsLoaded == false)
                 {
                     m_roCardSets = new ReadOnlyObservableCollection<CardSet>(m_cardSets);
 
-                    // The path starts with "//", so it matches CardSet elements anywhere in the
-                    // document, not only under this group.
-                    IEnumerable<XElement> collection = StorageElement.XPathSelectElements("//CardSets/CardSet");
+                    // The path is relative, so it matches only the CardSet elements of this group.
+                    IEnumerable<XElement> collection = StorageElement.XPathSelectElements("CardSets/CardSet");
 
                     foreach (XElement el in collection)
                     {
@@ -83,9 +93,11 @@ namespace USHistoryFlashcards
         public CardSet AddCardSet()
         {
             XElement elem = new XElement("CardSet");
-            // Added directly under StorageElement, not inside a CardSets element, so the load
-            // query may not find it on reload.
-            StorageElement.Add(elem);
+            // Added inside this group's CardSets element (created when missing), where the load
+            // query finds it on reload.
+            if (StorageElement.Element("CardSets") == null)
+                StorageElement.Add(new XElement("CardSets"));
+            StorageElement.Element("CardSets").Add(elem);
             CardSet configElem = new CardSet(elem, this);
             m_cardSets.Add(configElem);
             IsDirty = true;

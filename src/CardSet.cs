@@ -27,6 +27,17 @@ namespace USHistoryFlashcards {
             CardGroup = null;
         }
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CardSet"/> class kept in the given element.
+        /// </summary>
+        /// <param name="storageElement">The CardSet element of this card set.</param>
+        /// <param name="cardGroup">The card group containing this card set.</param>
+        public CardSet(XElement storageElement, CardGroup cardGroup)
+            : base(storageElement) {
+            CardGroup = cardGroup;
+            PropertyChanged += OnPropertyChanged;
+        }
+
         private bool loaded;
         private bool cardsLoaded = false;
 
@@ -97,8 +108,8 @@ namespace USHistoryFlashcards {
                     roCards = new ReadOnlyObservableCollection<Card>(cards);
 
                     // Cards load once, on first read; until then the cards field is null, so
-                    // AddCard, InsertCard, RemoveCard and unloading need Cards to have been read
-                    // first.
+                    // AddCard, AddCardToCacheManually, RemoveCard and unloading need Cards to
+                    // have been read first.
                     Storage.LoadCards(StorageElement, this, cards);
                     cardsLoaded = true;
                 }
@@ -142,9 +153,12 @@ namespace USHistoryFlashcards {
         /// <returns>The newly created card.</returns>
         public Card AddCard() {
             XElement newXeCard = new XElement("Card");
-            // The element is attached to this set's XML before the card wraps it, so the card is
-            // stored as a child of this set.
-            StorageElement.Add(newXeCard);
+            // The element is attached to this set's Cards element (created when missing) before
+            // the card wraps it, so the card is stored where the loader looks.
+            if (StorageElement.Element("Cards") == null) {
+                StorageElement.Add(new XElement("Cards"));
+            }
+            StorageElement.Element("Cards").Add(newXeCard);
 
             Card card = new Card(newXeCard, this);
             cards.Add(card);
@@ -154,7 +168,7 @@ namespace USHistoryFlashcards {
             return card;
         }
 
-        internal void InsertCard(Card card, int index, bool addToBottom = false) {
+        internal void AddCardToCacheManually(Card card, int index, bool addToBottom = false) {
             // The XML position is set before the list insert so both hold the card at the same
             // index.
             card.SetStorageParent(StorageElement, index, addToBottom);

@@ -54,7 +54,12 @@ namespace USHistoryFlashcards
         {
             // Create in memory
             XElement xElemCardGrp = new XElement("CardGroup");
-            XDoc.Root.Add(xElemCardGrp);
+            // Added inside CardGroups (created when missing), where Load looks for groups.
+            if (XDoc.Root.Element("CardGroups") == null)
+            {
+                XDoc.Root.Add(new XElement("CardGroups"));
+            }
+            XDoc.Root.Element("CardGroups").Add(xElemCardGrp);
 
             CardGroup cardGrp = new CardGroup(xElemCardGrp);
             cardGrp.Name = name;
@@ -70,7 +75,7 @@ namespace USHistoryFlashcards
             List<DateTime> restorePointList = new List<DateTime>();
             try
             {
-                string[] restorePoints = BackupStorage.GetDirectoryNames(App.RESTORE_APP_DIRECTORY);
+                string[] restorePoints = BackupStorage.GetDirectoryNames(App.RESTORE_APP_DIRECTORY).ToArray();
                 foreach (string restorePoint in restorePoints)
                 {
                     long timeValue = 0;
@@ -390,9 +395,10 @@ namespace USHistoryFlashcards
             }
             else
             {
-                // With no data file, an empty document with an IdiomFile root is saved encrypted,
-                // so the decrypt step below always has a file to read.
-                XDoc = new XDocument(new XElement("IdiomFile"));
+                // With no data file, an empty document (an IdiomFile root holding an empty
+                // CardGroups) is saved encrypted, so the decrypt step below always has a file to
+                // read.
+                XDoc = new XDocument(new XElement("IdiomFile", new XElement("CardGroups")));
                 Save();
             }
 
