@@ -7,6 +7,12 @@ namespace USHistoryFlashcards
 	public partial class GotoCardDialog : ChildWindow
 	{
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public GotoCardDialog()
+        {
+            InitializeComponent();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void KeyGrid_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
             // Enter and Escape close the dialog from the keyboard just as the OK and Cancel

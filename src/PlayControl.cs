@@ -26,6 +26,29 @@ namespace USHistoryFlashcards
         private int totalCorrectCards;
         GotoCardDialog gotoDialog;
 
+        public PlayControl()
+        {
+            InitializeComponent();
+
+            cards = new List<Card>();
+
+            // The clock ticks once a second; the progress bar runs from 0 to AdvanceDelay.
+            clockTimer = new System.Windows.Threading.DispatcherTimer() { Interval = new TimeSpan(0, 0, 1) };
+            clockTimer.Tick += new EventHandler(ProgressBarTimer_Tick);
+
+            gotoDialog = new GotoCardDialog();
+
+            // A UserControl is no tab stop by default, so it could not take the focus the keys need.
+            IsTabStop = true;
+            KeyDown += new KeyEventHandler(PlayControl_KeyDown);
+
+            TxtAdvanceDelay.DataContext = Settings.Instance;
+            Settings.Instance.PropertyChanged += new PropertyChangedEventHandler(Settings_PropertyChanged);
+
+            // Attached after InitializeComponent so the initial SelectedIndex does not raise it.
+            cbPlaySelection.SelectionChanged += new SelectionChangedEventHandler(cbPlaySelection_SelectionChanged);
+        }
+
         public static readonly DependencyProperty CardFaceCanvasProperty =
             DependencyProperty.Register("CardFaceCanvas", typeof(Canvas), typeof(PlayControl), new PropertyMetadata(null, OnCardFaceChanged));
 
@@ -116,6 +139,7 @@ namespace USHistoryFlashcards
             cardTimer.Tick += new EventHandler(cardTimer_Tick);
             cardTimer.Start();
 
+            ProgressBarClock.Maximum = Settings.Instance.AdvanceDelay;
             ProgressBarClock.Value = 0;
             clockTimer.Start();
         }
