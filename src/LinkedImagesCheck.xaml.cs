@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using USHistoryFlashcards.Storage;
 
 
 namespace USHistoryFlashcards
@@ -11,7 +10,7 @@ namespace USHistoryFlashcards
     /// A dialog the users gets when linked images are not loaded and it needs to decide whether they
     /// should be loaded or not.
     /// </summary>
-    public partial class LinkedImagesCheck
+    public partial class LinkedImagesCheck : ChildWindow
     {
         #region Public methods
         
@@ -35,7 +34,7 @@ namespace USHistoryFlashcards
             {
                 // Show the Linked Images Check dialog, if there are linked images
                 // to check.
-                if (Storage.Storage.UnloadedLinkedImageAssets.Count > 0)
+                if (Storage.UnloadedLinkedImageAssets.Count > 0)
                 {
                     // Shown only with at least one unloaded linked image, so an empty list never
                     // brings up the dialog.

@@ -42,6 +42,17 @@ namespace USHistoryFlashcards
         {
             InitializeComponent();
 
+            storage = Storage.MainStorage;
+
+            linkedImageAssets = new List<XElement>();
+            loadedLinkedImageAssets = new List<XElement>();
+            linkedImageLoader = new BackgroundWorker();
+            linkedImageRemover = new BackgroundWorker();
+            imageDownloadManager = new WebClient();
+
+            BackgroundWorker_LinkedImageLoading();
+            BackgroundWorker_LinkedImageUnloading();
+
             // Closing the dialog requests cancellation of any download or worker still running.
             this.Closing += new EventHandler<CancelEventArgs>(LinkedImagesWindow_CancelLoading);
         }
@@ -466,6 +477,28 @@ namespace USHistoryFlashcards
 
             this.Show();
             this.linkedImageRemover.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// The window's texts. Declared inside the window so that the name Language reaches this
+        /// class rather than the inherited FrameworkElement.Language property.
+        /// </summary>
+        new class Language
+        {
+            public static readonly Language instance = new Language();
+
+            public string DownloadingImages = "Downloading linked images...";
+            public string ImageDownloadingNumberOutOfNumPartString = "Downloading images (";
+            public string ImageDownloadingOutOfPartString = " of ";
+            public string ImageDownloadingNumberOutOfNumCompletedPartString = ") ";
+            public string CompletedDownloadingImages = " Done.";
+            public string CompletedDownloadingImageSuccessesPartString = " (Failed: ";
+            public string CompletedWithErrors = " images in all; completed with errors.";
+            public string CompletedDownloadingImagesSuccessfully = " Done: every linked image was downloaded.";
+            public string RemovingImages = "Removing the stored copies of linked images...";
+            public string ImageRemovingNumberOutOfNumPartString = "Removing images (";
+            public string ImageRemovingNumberOutOfNumCompletedPartString = ")";
+            public string CompletedRemovingImages = " Done.";
         }
     }
 }

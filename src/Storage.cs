@@ -23,6 +23,11 @@ namespace USHistoryFlashcards
         public const double CANVAS_W = 400.0;
         public const double CANVAS_H = 307.87;
 
+        /// <summary>
+        /// Folder of the stored image files; OpenDataFileForReading reads from it.
+        /// </summary>
+        public const string INTERNAL_STORAGE_PATH = App.DATA_DIR;
+
         // Default storage: Isolated storage for standalone mode
         static private StorageSystem mainStorage = StorageSystemIsolated.Instance;
 

@@ -9,6 +9,15 @@ namespace USHistoryFlashcards
     /// </summary>
     public abstract class StorageSystem
     {
+        /// <summary>
+        /// Attribute of an image asset holding its web address.
+        /// </summary>
+        public const string URL = "imageUrl";
+        /// <summary>
+        /// Attribute of an image asset holding the name of its stored file.
+        /// </summary>
+        public const string SRC = "file";
+
         public abstract FileStream OpenFileForReading(string path);
         public abstract FileStream OpenFileForWriting(string path);
 
