@@ -7,8 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using SQLite;
-using SQLiteIsolatedStorage;
 
 namespace USHistoryFlashcards
 {
@@ -30,6 +28,15 @@ namespace USHistoryFlashcards
 
 		#endregion
 
+		#region Constructors
+
+		public BackupRestore()
+		{
+			InitializeComponent();
+		}
+
+		#endregion
+
 		#region Protected Methods
 
 		/// <summary>
@@ -48,14 +55,15 @@ namespace USHistoryFlashcards
 		#region Private Methods
 
 		/// <summary>
-		/// Returns the database size plus the sizes of all files directly inside History under
-		/// parentPath; subfolders of History are not counted. Example: a 40,000-byte database and
-		/// two 5,000-byte history files give 50,000.
+		/// Returns the library file size plus the sizes of all files directly inside the data
+		/// folder under parentPath; subfolders of the data folder are not counted. The library
+		/// file lies in the data folder, so it is counted twice, which only asks for more space.
+		/// Example: a 40,000-byte library file and one 5,000-byte image give 85,000.
 		/// </summary>
 		private static long CalculateHistorySize(StorageSystem storage, string parentPath)
 		{
-			long size = storage.GetFileSize(Path.Combine(parentPath, "MainDatabase.db3"));
-			string historyDirectory = Path.Combine(parentPath, "History");
+			long size = storage.GetFileSize(Path.Combine(parentPath, App.DATA_FILENAME));
+			string historyDirectory = Path.Combine(parentPath, App.DATA_DIR);
 			if(storage.DirectoryExists(historyDirectory))
 			{
 				foreach(string filename in storage.GetFileNames(historyDirectory))
@@ -91,14 +99,15 @@ namespace USHistoryFlashcards
 			bool result = false;
 			try
 			{
-				// Free space is requested for the database plus every history file before any work
-				// starts; if the request is refused, nothing is copied and false is returned.
+				// Free space is requested for the library file plus every file of the data folder
+				// before any work starts; if the request is refused, nothing is copied and false is
+				// returned.
 				long size = CalculateHistorySize(Storage.MainStorage, "");
 				if(Storage.BackupStorage.RequestFreeSpace(size))
 				{
 					Title = "Backing up...";
 					progressBar1.Minimum = 0;
-					progressBar1.Maximum = Storage.MainStorage.GetFileNames("History").Count();
+					progressBar1.Maximum = Storage.MainStorage.GetFileNames(App.DATA_DIR).Count();
 					progressBar1.Value = 0;
 					BackgroundWorker worker = new BackgroundWorker();
 					worker.WorkerReportsProgress = true;
@@ -156,15 +165,16 @@ namespace USHistoryFlashcards
 				// identical ticks finds this backup.
 				string pointPath = Path.Combine(backupsPath, DateTime.Now.Ticks.ToString());
 				Storage.BackupStorage.CreateDirectory(pointPath);
-				string historyBackupPath = Path.Combine(pointPath, "History");
+				string historyBackupPath = Path.Combine(pointPath, App.DATA_DIR);
 				Storage.BackupStorage.CreateDirectory(historyBackupPath);
-				Storage.BackupStorage.CopyFrom(Storage.MainStorage, "MainDatabase.db3", Path.Combine(pointPath, "MainDatabase.db3"));
-				foreach(string filename in Storage.MainStorage.GetFileNames("History"))
+				Storage.BackupStorage.CopyFrom(Storage.MainStorage, App.DATA_FILENAME, Path.Combine(pointPath, App.DATA_FILENAME));
+				// The data folder holds the library file (copied again here) and the imported
+				// images, so the point keeps both.
+				foreach(string filename in Storage.MainStorage.GetFileNames(App.DATA_DIR))
 				{
-					Storage.BackupStorage.CopyFrom(Storage.MainStorage, Path.Combine("History", filename), Path.Combine(historyBackupPath, filename));
-					// Progress is counted per history file only; the database copy above does not
-					// advance the bar, so Maximum equals the history file count and an empty
-					// history folder leaves the bar at zero.
+					Storage.BackupStorage.CopyFrom(Storage.MainStorage, Path.Combine(App.DATA_DIR, filename), Path.Combine(historyBackupPath, filename));
+					// Progress is counted per data folder file only; the library file copy above
+					// does not advance the bar, so Maximum equals the data folder's file count.
 					worker.ReportProgress(++done);
 				}
 			}
@@ -187,7 +197,7 @@ namespace USHistoryFlashcards
 				if(point != null)
 				{
 					string pointPath = Path.Combine("Backups", point.Value.Ticks.ToString());
-					string historyPath = Path.Combine(pointPath, "History");
+					string historyPath = Path.Combine(pointPath, App.DATA_DIR);
 					long size = CalculateHistorySize(Storage.BackupStorage, pointPath);
 					// Main storage is asked for a total size equal to the backup's contents,
 					// because the restore replaces what is there instead of adding to it.
@@ -241,19 +251,19 @@ namespace USHistoryFlashcards
 			{
 				DateTime? a = (DateTime?)e.Argument;
 				string pointPath = Path.Combine("Backups", a.Value.Ticks.ToString());
-				string mainPath = Path.Combine(pointPath, "History");
-				// The live database and history folder are deleted before anything is copied back,
-				// so a failure partway through leaves main storage with only the history files
-				// copied so far and no database.
-				Storage.MainStorage.DeleteFile("MainDatabase.db3");
-				Storage.MainStorage.DeleteDirectory("History");
-				Storage.MainStorage.CreateDirectory("History");
+				string mainPath = Path.Combine(pointPath, App.DATA_DIR);
+				// The live library file and data folder are deleted before anything is copied
+				// back, so a failure partway through leaves main storage with only the files
+				// copied so far.
+				Storage.MainStorage.DeleteFile(App.DATA_FILENAME);
+				Storage.MainStorage.DeleteDirectory(App.DATA_DIR);
+				Storage.MainStorage.CreateDirectory(App.DATA_DIR);
 				foreach(string filename in Storage.BackupStorage.GetFileNames(mainPath))
 				{
-					Storage.MainStorage.CopyFrom(Storage.BackupStorage, Path.Combine(mainPath, filename), Path.Combine("History", filename));
+					Storage.MainStorage.CopyFrom(Storage.BackupStorage, Path.Combine(mainPath, filename), Path.Combine(App.DATA_DIR, filename));
 					worker.ReportProgress(++done);
 				}
-				Storage.MainStorage.CopyFrom(Storage.BackupStorage, Path.Combine(pointPath, "MainDatabase.db3"), "MainDatabase.db3");
+				Storage.MainStorage.CopyFrom(Storage.BackupStorage, Path.Combine(pointPath, App.DATA_FILENAME), App.DATA_FILENAME);
 			}
 			catch(Exception ex)
 			{
@@ -262,8 +272,8 @@ namespace USHistoryFlashcards
 		}
 
 		/// <summary>
-		/// Deletes one backup point: history files first, one progress step each, then the point
-		/// folder itself. No space request is needed because nothing is written.
+		/// Deletes one backup point: the data folder's files first, one progress step each, then the
+		/// point folder itself. No space request is needed because nothing is written.
 		/// </summary>
 		public bool Delete(DateTime? point)
 		{
@@ -273,7 +283,7 @@ namespace USHistoryFlashcards
 				if(point != null)
 				{
 					string pointPath = Path.Combine("Backups", point.Value.Ticks.ToString());
-					string historyPath = Path.Combine(pointPath, "History");
+					string historyPath = Path.Combine(pointPath, App.DATA_DIR);
 					Title = "Deleting...";
 					progressBar1.Minimum = 0;
 					progressBar1.Maximum = Storage.BackupStorage.GetFileNames(historyPath).Count();
@@ -319,7 +329,7 @@ namespace USHistoryFlashcards
 			{
 				DateTime? a = (DateTime?)e.Argument;
 				string pointPath = Path.Combine("Backups", a.Value.Ticks.ToString());
-				string historyPath = Path.Combine(pointPath, "History");
+				string historyPath = Path.Combine(pointPath, App.DATA_DIR);
 				foreach(string filename in Storage.BackupStorage.GetFileNames(historyPath))
 				{
 					Storage.BackupStorage.DeleteFile(Path.Combine(new string[] {Path.Combine(historyPath, filename)}));
@@ -346,7 +356,7 @@ namespace USHistoryFlashcards
 				{
 					Title = "Importing...";
 					progressBar1.Minimum = 0;
-					progressBar1.Maximum = StorageSystemLocal.Instance.GetFileNames("History").Count();
+					progressBar1.Maximum = StorageSystemLocal.Instance.GetFileNames(App.DATA_DIR).Count();
 					progressBar1.Value = 0;
 					BackgroundWorker worker = new BackgroundWorker();
 					worker.WorkerReportsProgress = true;
@@ -389,21 +399,21 @@ namespace USHistoryFlashcards
 				StorageSystem from = StorageSystemLocal.Instance;
 				StorageSystem to = StorageSystemIsolated.Instance;
 				// The target is cleared first so files left over from earlier runs are not mixed
-				// with the imported set; the database is copied last, after the history files.
-				to.DeleteFile("MainDatabase.db3");
-				to.DeleteDirectory("History");
-				// A source without a History folder is allowed: the target then has no History
-				// folder either, and only the database is copied.
-				if(from.DirectoryExists("History"))
+				// with the imported set; the library file is copied last, after the data files.
+				to.DeleteFile(App.DATA_FILENAME);
+				to.DeleteDirectory(App.DATA_DIR);
+				// A source without a data folder is allowed: the target then has no data folder
+				// either, and as the library file lies in that folder nothing is copied.
+				if(from.DirectoryExists(App.DATA_DIR))
 				{
-					to.CreateDirectory("History");
-					foreach(string filename in from.GetFileNames("History"))
+					to.CreateDirectory(App.DATA_DIR);
+					foreach(string filename in from.GetFileNames(App.DATA_DIR))
 					{
-						to.CopyFrom(from, Path.Combine("History", filename), Path.Combine("History", filename));
+						to.CopyFrom(from, Path.Combine(App.DATA_DIR, filename), Path.Combine(App.DATA_DIR, filename));
 						worker.ReportProgress(++done);
 					}
 				}
-				to.CopyFrom(from, "MainDatabase.db3", "MainDatabase.db3");
+				to.CopyFrom(from, App.DATA_FILENAME, App.DATA_FILENAME);
 			}
 			catch(Exception ex)
 			{
@@ -420,7 +430,7 @@ namespace USHistoryFlashcards
 				{
 					Title = "Exporting...";
 					progressBar1.Minimum = 0;
-					progressBar1.Maximum = StorageSystemIsolated.Instance.GetFileNames("History").Count();
+					progressBar1.Maximum = StorageSystemIsolated.Instance.GetFileNames(App.DATA_DIR).Count();
 					progressBar1.Value = 0;
 					BackgroundWorker worker = new BackgroundWorker();
 					worker.WorkerReportsProgress = true;
@@ -462,18 +472,18 @@ namespace USHistoryFlashcards
 			{
 				StorageSystem from = StorageSystemIsolated.Instance;
 				StorageSystem to = StorageSystemLocal.Instance;
-				to.DeleteFile("MainDatabase.db3");
-				to.DeleteDirectory("History");
-				if(from.DirectoryExists("History"))
+				to.DeleteFile(App.DATA_FILENAME);
+				to.DeleteDirectory(App.DATA_DIR);
+				if(from.DirectoryExists(App.DATA_DIR))
 				{
-					to.CreateDirectory("History");
-					foreach(string filename in from.GetFileNames("History"))
+					to.CreateDirectory(App.DATA_DIR);
+					foreach(string filename in from.GetFileNames(App.DATA_DIR))
 					{
-						to.CopyFrom(from, Path.Combine("History", filename), Path.Combine("History", filename));
+						to.CopyFrom(from, Path.Combine(App.DATA_DIR, filename), Path.Combine(App.DATA_DIR, filename));
 						worker.ReportProgress(++done);
 					}
 				}
-				to.CopyFrom(from, "MainDatabase.db3", "MainDatabase.db3");
+				to.CopyFrom(from, App.DATA_FILENAME, App.DATA_FILENAME);
 			}
 			catch(Exception ex)
 			{

@@ -73,25 +73,25 @@ namespace USHistoryFlashcards
 
         private void BrushStart_SelectionChanged(object sender, SelectedBrushEventArgs e)
         {
-            var brush = Settings.Instance.CardBackBackground as LinearGradientBrush;
+            var brush = Settings.Instance.CardFrontBackground as LinearGradientBrush;
             brush.GradientStops[0].Color = (e.SelectedBrush as SolidColorBrush).Color;
         }
 
         private void BrushStop_SelectionChanged(object sender, SelectedBrushEventArgs e)
         {
-            var brush = Settings.Instance.CardBackBackground as LinearGradientBrush;
+            var brush = Settings.Instance.CardFrontBackground as LinearGradientBrush;
             brush.GradientStops[1].Color = (e.SelectedBrush as SolidColorBrush).Color;
         }
 
         private void BackBrushStart_SelectionChanged(object sender, SelectedBrushEventArgs e)
         {
-            var brush = Settings.Instance.CardFrontBackground as LinearGradientBrush;
+            var brush = Settings.Instance.CardBackBackground as LinearGradientBrush;
             brush.GradientStops[0].Color = (e.SelectedBrush as SolidColorBrush).Color;
         }
 
         private void BackBrushStop_SelectionChanged(object sender, SelectedBrushEventArgs e)
         {
-            var brush = Settings.Instance.CardFrontBackground as LinearGradientBrush;
+            var brush = Settings.Instance.CardBackBackground as LinearGradientBrush;
             brush.GradientStops[1].Color = (e.SelectedBrush as SolidColorBrush).Color;
         }
 
