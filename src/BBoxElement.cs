@@ -35,6 +35,35 @@ namespace USHistoryFlashcards
         private static readonly Brush m_controlPointStroke = new SolidColorBrush(Color.FromArgb(255, 100, 149, 237));
         private static readonly Brush m_backgroundFill = new SolidColorBrush(Color.FromArgb(255, 100, 149, 237));
 
+        /// <summary>
+        /// The body is an unfilled frame, so a click inside it still reaches the selected item;
+        /// dragging the frame moves the item, dragging one of the eight handles resizes it.
+        /// </summary>
+        public BBoxElement()
+        {
+            Rectangle body = new Rectangle
+            {
+                Stroke = m_controlPointStroke,
+                StrokeThickness = 2,
+                Cursor = Cursors.Hand
+            };
+
+            body.MouseLeftButtonDown += new MouseButtonEventHandler(OnRectanglePressed);
+            body.MouseLeftButtonUp += new MouseButtonEventHandler(OnRectangleReleased);
+            body.MouseMove += new MouseEventHandler(OnDraggingRectangle);
+
+            Children.Add(body);
+
+            CreateThumb(HorizontalAlignment.Left, VerticalAlignment.Top);
+            CreateThumb(HorizontalAlignment.Center, VerticalAlignment.Top);
+            CreateThumb(HorizontalAlignment.Right, VerticalAlignment.Top);
+            CreateThumb(HorizontalAlignment.Left, VerticalAlignment.Center);
+            CreateThumb(HorizontalAlignment.Right, VerticalAlignment.Center);
+            CreateThumb(HorizontalAlignment.Left, VerticalAlignment.Bottom);
+            CreateThumb(HorizontalAlignment.Center, VerticalAlignment.Bottom);
+            CreateThumb(HorizontalAlignment.Right, VerticalAlignment.Bottom);
+        }
+
         void OnDraggingRectangle(object sender, MouseEventArgs e)
         {
             // Moves without a prior press on the body rectangle are ignored.

@@ -25,6 +25,19 @@ namespace USHistoryFlashcards
         public event OnSelectedElementChangedDelegate SelectedElementChanged;
         public delegate void OnSelectedElementChangedDelegate(FrameworkElement elem);
 
+        public CardFaceDesigner()
+        {
+            DefaultStyleKey = typeof(CardFaceDesigner);
+
+            // The controller draws the selection box; a click on an asset selects it here, and a
+            // move or resize re-renders the thumbnail.
+            BorderController = new DesignerController();
+            BorderController.SelectedElementChanged += new DesignerController.OnSelectedElementChanged(controlBorder_DesignerSelected);
+            BorderController.SelectedObjectDragged += new DesignerController.OnSelectedObjectDragged(UpdateThumbnail);
+
+            SizeChanged += new SizeChangedEventHandler(CardFaceDesigner_SizeChanged);
+        }
+
         #region Dependency Properties
 
         public bool IsCardFront
@@ -190,8 +203,7 @@ namespace USHistoryFlashcards
 
                         (d as CardFaceDesigner).SelectedElement = null;
                         // Before the template is applied CanvasDisplay is null and nothing is
-                        // shown here; OnApplyTemplate adds the canvas later, but does not hand its
-                        // children to the border controller.
+                        // shown here; OnApplyTemplate adds the canvas and its children later.
                         if (null != (d as CardFaceDesigner).CanvasDisplay)
                         {
                             (d as CardFaceDesigner).CanvasDisplay.Children.Clear();
@@ -345,14 +357,17 @@ namespace USHistoryFlashcards
             if (null != Canvas)
             {
                 CanvasDisplay.Children.Add(Canvas);
+                foreach (FrameworkElement elem in Canvas.Children)
+                {
+                    BorderController.Add(elem);
+                }
             }
 
             Binding bkgrndBinding = new Binding();
             bkgrndBinding.Source = Settings.Instance;
-            // The front face binds to the back path and the back face to the front path;
             // IsCardFront is read only once here, so changing it later does not rebind the
             // background.
-            bkgrndBinding.Path = new PropertyPath(IsCardFront == true ? "CardFaceBackLocalPath" : "CardFaceFrontLocalPath");
+            bkgrndBinding.Path = new PropertyPath(IsCardFront == true ? "CardFrontBackground" : "CardBackBackground");
 
             CanvasDisplay.SetBinding(Panel.BackgroundProperty, bkgrndBinding);
         }

@@ -31,6 +31,17 @@ namespace USHistoryFlashcards
         }
 
         /// <summary>
+        /// Either argument may be null: a data file name for an imported image, a URL for a web
+        /// image. The picture is read once the control is loaded.
+        /// </summary>
+        public ImageAsset(string imageUrl, string imageFile)
+            : this()
+        {
+            ImageUrl  = imageUrl;
+            ImageFile = imageFile;
+        }
+
+        /// <summary>
         /// Scales the control to the decoded pixel size, shrunk to fit the container while keeping
         /// the aspect ratio. It only ever shrinks: an image 800x600 in a 400x400 container becomes
         /// 400x300 after the width pass, and the height pass then leaves it alone. Image.Source

@@ -51,6 +51,16 @@ namespace USHistoryFlashcards
             };
         }
 
+        public MediaPlayer(object source)
+            : this()
+        {
+            this.source = source;
+            Content = GetContentFromSource(source);
+
+            // The stream opened for a data file is released when the player leaves the tree.
+            Unloaded += new RoutedEventHandler(source_Unloaded);
+        }
+
         /// <summary>
         /// Returns false for any host other than youtube.com or youtu.be, leaving thumbnail null.
         /// </summary>

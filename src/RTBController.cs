@@ -10,6 +10,13 @@ namespace USHistoryFlashcards
     {
         private RichTextBox _rtb;
 
+        public RTBController(RichTextBox rtb)
+        {
+            _rtb = rtb;
+            _rtb.MouseLeftButtonDown += new MouseButtonEventHandler(RTB_MouseLeftButtonDown);
+            _rtb.MouseRightButtonDown += new MouseButtonEventHandler(RTB_MouseRightButtonDown);
+        }
+
         private void RTB_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // disallow left mouse button

@@ -10,6 +10,17 @@ namespace USHistoryFlashcards
         public RibbonGroupAsset()
         {
             InitializeComponent();
+
+            // The designer and the element of each command are looked up under their own keys;
+            // where those differ from the keys the view declares, they name the same two commands.
+            if (!Resources.Contains(h.av.ari(5522)))
+            {
+                Resources.Add(h.av.ari(5522), Resources[h.av.ari(5482)]);
+            }
+            if (!Resources.Contains(h.av.ari(5596)))
+            {
+                Resources.Add(h.av.ari(5596), Resources[h.av.ari(5562)]);
+            }
         }
         
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -11,6 +12,20 @@ namespace USHistoryFlashcards
     public partial class RibbonGroupInsert : UserControl
     {
         Popup symbolsPopup;
+
+        public RibbonGroupInsert()
+        {
+            InitializeComponent();
+
+            // The symbols list inserts through the same command whose target element is updated
+            // on every selection change.
+            symbolsPopup = new Popup();
+            symbolsPopup.Child = new SymbolsControl() { Command = Resources[h.av.ari(4768)] as InsertSymbolCommand };
+
+            // The symbol button opens and closes the popup; closing the popup (its close button, or
+            // selecting something other than a text box) releases the button.
+            BtnInsertSymbol.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsOpen") { Source = symbolsPopup, Mode = BindingMode.TwoWay });
+        }
 
         /// <summary>
         /// Called on every selection change, including a null element; the symbol command's target

@@ -13,6 +13,15 @@ using System.Windows.Media.Animation;
 
         bool _contentLoaded;
 
+        public SymbolsControl()
+        {
+            InitializeComponent();
+
+            // The view has no code-behind, so its handlers are attached here.
+            ListBox.MouseLeftButtonUp += new MouseButtonEventHandler(ListBox_MouseLeftButtonUp);
+            (FindName("BtnClose") as Button).Click += new RoutedEventHandler(BtnClose_Click);
+        }
+
         /// <summary>
         /// The guard makes repeated calls load the XAML only once.
         /// </summary>
