@@ -27,6 +27,12 @@ namespace USHistoryFlashcards
             set { SetValue(CardFaceProperty, value); }
         }
 
+        public CardThumbnail()
+        {
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+        }
+
         //******************
         //*    STARTUP     *
         //******************
@@ -106,7 +112,7 @@ namespace USHistoryFlashcards
             borderBinding.Source = Settings.Instance;
             // The front and back of a card use different themed brushes. Binding to
             // Settings.Instance lets a theme change restyle the thumbnail without a rebuild.
-            borderBinding.Path = new PropertyPath(CardFace.IsFront ? "CardFrontBackgroundBrush" : "CardBackBackgroundBrush");
+            borderBinding.Path = new PropertyPath(CardFace.IsFront ? "CardFrontBackground" : "CardBackBackground");
             backgroundBorder.SetBinding(Border.BackgroundProperty, borderBinding);
 
             Image image = new Image();

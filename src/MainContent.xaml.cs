@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Media;
+using Telerik.Windows.Controls.DragDrop;
 
 namespace USHistoryFlashcards
 {
@@ -33,6 +34,35 @@ namespace USHistoryFlashcards
         LicenseCode licenseCode;
 
         PlayMode playMode;
+
+        public MainContent()
+        {
+            InitializeComponent();
+
+            StorageBrowser.SelectedCardSetChanged += SelectedCardSetChanged;
+            DesignerFront.SelectedElementChanged += DesignerFront_SelectedElementChanged;
+            DesignerBack.SelectedElementChanged += DesignerBack_SelectedElementChanged;
+            DesignerFront.ThumbnailChanged += UpdateFrontThumbnail;
+            DesignerBack.ThumbnailChanged += UpdateBackThumbnail;
+
+            // Dragging a thumbnail reorders the loaded set.
+            RadDragAndDropManager.AddDragQueryHandler(ThumbnailList.ListBoxCardThumbnails, OnDragQuery);
+            RadDragAndDropManager.AddDragInfoHandler(ThumbnailList.ListBoxCardThumbnails, OnDragInfo);
+            RadDragAndDropManager.AddDropQueryHandler(ThumbnailList.ListBoxCardThumbnails, OnDropQuery);
+            RadDragAndDropManager.AddDropInfoHandler(ThumbnailList.ListBoxCardThumbnails, OnDropInfo);
+
+            // The library is loaded once the page is the root visual, so the windows the load may
+            // open (trial limit, linked images check) have a page to show over.
+            Loaded += MainContent_Loaded;
+        }
+
+        void MainContent_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            // Loaded comes again whenever the control re-enters the tree; the library loads once.
+            Loaded -= MainContent_Loaded;
+            StorageBrowser.Load();
+            LinkedImagesCheck.Check();
+        }
 
         public CardFaceDesigner CardFaceDesigner
         {

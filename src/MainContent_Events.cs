@@ -595,6 +595,39 @@ namespace USHistoryFlashcards
             }
         }
 
+        private void btnBold_Click(object sender, RoutedEventArgs e)
+        {
+            ApplyToSelection(TextElement.FontWeightProperty, btnBold.IsChecked == true ? FontWeights.Bold : FontWeights.Normal);
+        }
+
+        private void btnItalic_Click(object sender, RoutedEventArgs e)
+        {
+            ApplyToSelection(TextElement.FontStyleProperty, btnItalic.IsChecked == true ? FontStyles.Italic : FontStyles.Normal);
+        }
+
+        private void btnUnderline_Click(object sender, RoutedEventArgs e)
+        {
+            // Silverlight removes the underline when the value is null.
+            ApplyToSelection(Inline.TextDecorationsProperty, btnUnderline.IsChecked == true ? TextDecorations.Underline : null);
+        }
+
+        /// <summary>
+        /// Applies a text property to the selection of the selected text box, as SetTextFont does,
+        /// and gives the text box the focus back.
+        /// </summary>
+        void ApplyToSelection(DependencyProperty property, object value)
+        {
+            if (selectedDesigner != null)
+            {
+                RichTextBox rtb = selectedDesigner.SelectedElement as RichTextBox;
+                if (rtb != null)
+                {
+                    rtb.Selection.ApplyPropertyValue(property, value);
+                    rtb.Focus();
+                }
+            }
+        }
+
         void BtnMoveCard_Click(object sender, RoutedEventArgs e)
         {
             Telerik.Windows.Controls.RadWindow radWnd = new Telerik.Windows.Controls.RadWindow() { Width = 400, Height = 600 };

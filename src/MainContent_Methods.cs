@@ -57,9 +57,9 @@ namespace USHistoryFlashcards
 
         bool IsImageFile(string filename)
         {
-            return filename.Equals("IMAGE_EXTENSION_1", StringComparison.InvariantCultureIgnoreCase) ||
-                filename.Equals("IMAGE_EXTENSION_2", StringComparison.InvariantCultureIgnoreCase) ||
-                filename.Equals("IMAGE_EXTENSION_3", StringComparison.InvariantCultureIgnoreCase);
+            return filename.Equals(".png", StringComparison.InvariantCultureIgnoreCase) ||
+                filename.Equals(".gif", StringComparison.InvariantCultureIgnoreCase) ||
+                filename.Equals(".jpg", StringComparison.InvariantCultureIgnoreCase);
         }
 
         void UpdateFrontThumbnail(ImageSource image)
@@ -162,7 +162,7 @@ namespace USHistoryFlashcards
                 btnItalic.IsChecked = (rtb.Selection.GetPropertyValue(TextElement.FontStyleProperty) is FontStyle) && ((FontStyle)rtb.Selection.GetPropertyValue(TextElement.FontStyleProperty) == FontStyles.Italic);
 
                 // TextDecorationProperty
-                btnUnderline.IsChecked = (rtb.Selection.GetPropertyValue(TextElement.TextDecorationsProperty) is TextDecorationCollection) && ((TextDecorationCollection)rtb.Selection.GetPropertyValue(TextElement.TextDecorationsProperty) == TextDecorations.Underline);
+                btnUnderline.IsChecked = (rtb.Selection.GetPropertyValue(Inline.TextDecorationsProperty) is TextDecorationCollection) && ((TextDecorationCollection)rtb.Selection.GetPropertyValue(Inline.TextDecorationsProperty) == TextDecorations.Underline);
 
                 // FontFamilyProperty
                 FontFamily f = rtb.Selection.GetPropertyValue(TextElement.FontFamilyProperty) as FontFamily;
@@ -310,7 +310,7 @@ namespace USHistoryFlashcards
             {
                 string url = (b as PromptWindow).Answer;
                 // Blank or cancelled prompts add nothing.
-                if (!string.IsNullOrWhiteSpace(url))
+                if ((b as PromptWindow).DialogResult == true && !string.IsNullOrWhiteSpace(url))
                 {
                     // A relative or absolute URL is accepted as typed; a malformed one makes the
                     // Uri constructor throw.
@@ -347,7 +347,7 @@ namespace USHistoryFlashcards
             pw.Closed += (b, c) =>
             {
                 string url = (b as PromptWindow).Answer;
-                if (!string.IsNullOrWhiteSpace(url))
+                if ((b as PromptWindow).DialogResult == true && !string.IsNullOrWhiteSpace(url))
                 {
                     ImportImageAsset(url);
                 }
@@ -525,9 +525,9 @@ namespace USHistoryFlashcards
             if (e.Options.Status == DragStatus.DropPossible && destination is ListBoxItem)
             {
                 ListBox listBox = ControlExtensions.FindItemsConrolParent(destination) as ListBox;
-                VisualStateManager.GoToState(listBox, "DROP_STATE_1", false);
+                VisualStateManager.GoToState(listBox, "DropOnItem", false);
 
-                FrameworkElement dropCue = (VisualTreeHelper.GetChild(listBox, 0) as FrameworkElement).FindName("DROP_CUE_1") as FrameworkElement;
+                FrameworkElement dropCue = (VisualTreeHelper.GetChild(listBox, 0) as FrameworkElement).FindName("DropCue") as FrameworkElement;
                 DragDropOperation operation = e.Options.Payload as DragDropOperation;
 
                 if (operation != null)
@@ -547,10 +547,10 @@ namespace USHistoryFlashcards
             if (e.Options.Status == DragStatus.DropPossible && destination is ListBox)
             {
                 ListBox listBox = destination as ListBox;
-                VisualStateManager.GoToState(listBox, "DROP_STATE_2", false);
+                VisualStateManager.GoToState(listBox, "DropBelowItems", false);
 
-                FrameworkElement dropCue = (VisualTreeHelper.GetChild(listBox, 0) as FrameworkElement).FindName("DROP_CUE_2") as FrameworkElement;
-                FrameworkElement itemsPresenter = ControlExtensions.GetTemplateChild<FrameworkElement>(listBox, "ITEMS_PRESENTER");
+                FrameworkElement dropCue = (VisualTreeHelper.GetChild(listBox, 0) as FrameworkElement).FindName("DropCue") as FrameworkElement;
+                FrameworkElement itemsPresenter = ControlExtensions.GetTemplateChild<FrameworkElement>(listBox, "ItemsPresenter");
                 Panel itemsPanel = VisualTreeHelper.GetChild(itemsPresenter, 0) as Panel;
 
                 if (itemsPanel != null)
@@ -570,7 +570,7 @@ namespace USHistoryFlashcards
                     listBox = ControlExtensions.FindItemsConrolParent(e.Options.Destination) as ListBox;
                 }
 
-                VisualStateManager.GoToState(listBox, "DROP_STATE_3", false);
+                VisualStateManager.GoToState(listBox, "DropNone", false);
             }
 
             if (e.Options.Status == DragStatus.DropComplete && destination is ListBoxItem)

@@ -10,6 +10,11 @@ namespace USHistoryFlashcards
 {
     public partial class ThumbnailList : UserControl
     {
+        public ThumbnailList()
+        {
+            InitializeComponent();
+        }
+
         #region Properties
 
         public Card SelectedCard
