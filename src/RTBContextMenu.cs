@@ -1,84 +1,43 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace USHistoryFlashcards
 {
     /// <summary>
     /// Context menu of a card's text box: Cut, Copy and Paste on the box's selection through the
-    /// clipboard. A click outside the menu closes it.
+    /// clipboard. A click outside the menu closes it with no choice.
     /// </summary>
-    public class RTBContextMenu : Dialog
+    public class RTBContextMenu : Menu
     {
         private RichTextBox _rtb;
-        private Border _content;
 
         public RTBContextMenu(RichTextBox rtb)
         {
             _rtb = rtb;
+            ItemsSource = new string[] { "Cut", "Copy", "Paste" };
+            Closed += RTBContextMenu_Closed;
         }
 
-        protected override FrameworkElement GetContent()
+        private void RTBContextMenu_Closed(object sender, EventArgs e)
         {
-            if (_content == null)
+            switch (SelectedIndex ?? -1)
             {
-                StackPanel panel = new StackPanel();
-                panel.Children.Add(CreateItem("Cut", Cut_Click));
-                panel.Children.Add(CreateItem("Copy", Copy_Click));
-                panel.Children.Add(CreateItem("Paste", Paste_Click));
-
-                _content = new Border()
-                {
-                    Background = new SolidColorBrush(Colors.White),
-                    BorderBrush = new SolidColorBrush(Colors.Gray),
-                    BorderThickness = new Thickness(1),
-                    Child = panel
-                };
+                case 0:
+                    Clipboard.SetText(_rtb.Selection.Text);
+                    _rtb.Selection.Text = string.Empty;
+                    break;
+                case 1:
+                    Clipboard.SetText(_rtb.Selection.Text);
+                    break;
+                case 2:
+                    // The pasted text replaces the selection, or goes in at the caret when
+                    // nothing is selected.
+                    _rtb.Selection.Text = Clipboard.GetText();
+                    break;
+                default:
+                    return;
             }
-            return _content;
-        }
-
-        protected override void OnClickOutside()
-        {
-            Close();
-        }
-
-        private static Button CreateItem(string text, RoutedEventHandler click)
-        {
-            Button item = new Button()
-            {
-                Content = text,
-                HorizontalContentAlignment = HorizontalAlignment.Left,
-                Padding = new Thickness(8, 2, 8, 2)
-            };
-            item.Click += click;
-            return item;
-        }
-
-        private void Cut_Click(object sender, RoutedEventArgs e)
-        {
-            Clipboard.SetText(_rtb.Selection.Text);
-            _rtb.Selection.Text = string.Empty;
-            CloseAndFocus();
-        }
-
-        private void Copy_Click(object sender, RoutedEventArgs e)
-        {
-            Clipboard.SetText(_rtb.Selection.Text);
-            CloseAndFocus();
-        }
-
-        private void Paste_Click(object sender, RoutedEventArgs e)
-        {
-            // The pasted text replaces the selection, or goes in at the caret when nothing is
-            // selected.
-            _rtb.Selection.Text = Clipboard.GetText();
-            CloseAndFocus();
-        }
-
-        private void CloseAndFocus()
-        {
-            Close();
             _rtb.Focus();
         }
     }
