@@ -97,7 +97,7 @@ namespace USHistoryFlashcards
 
             if (DirectoryExists(path))
             {
-                foreach (string name in Directory.GetFiles(FullPath(path)))
+                foreach (string name in Directory.EnumerateFiles(FullPath(path)))
                 {
                     result.Add(Path.GetFileName(name));
                 }
@@ -112,7 +112,7 @@ namespace USHistoryFlashcards
 
             if (DirectoryExists(path))
             {
-                foreach (string name in Directory.GetDirectories(FullPath(path)))
+                foreach (string name in Directory.EnumerateDirectories(FullPath(path)))
                 {
                     result.Add(Path.GetFileName(name));
                 }
