@@ -241,10 +241,10 @@ namespace USHistoryFlashcards
             {
                 // The whole-word option wraps the user's text, which is itself treated as a
                 // regular expression, so a malformed pattern throws and is reported by the catch
-                // below.
+                // below. A match may neither follow nor precede a word character.
                 if(WholeWord.IsChecked == true)
                 {
-                    pattern = @"(\W?|\b)" + pattern + @"(\b|\W?)";
+                    pattern = @"(?<!\w)(?:" + pattern + @")(?!\w)";
                 }
                 regex = new Regex(pattern, RegexOptions.IgnoreCase);
                 // Case sensitivity is chosen by building the regex again without IgnoreCase.

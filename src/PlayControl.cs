@@ -47,6 +47,14 @@ namespace USHistoryFlashcards
 
             // Attached after InitializeComponent so the initial SelectedIndex does not raise it.
             cbPlaySelection.SelectionChanged += new SelectionChangedEventHandler(cbPlaySelection_SelectionChanged);
+
+            // Each mode shows only its own panels: PlayMode true is right/wrong, false is spaced.
+            Visibility normal = Settings.Instance.PlayMode ? Visibility.Visible : Visibility.Collapsed;
+            Visibility spaced = Settings.Instance.PlayMode ? Visibility.Collapsed : Visibility.Visible;
+            spNormalViewSelection.Visibility = normal;
+            spNormalButtons.Visibility = normal;
+            spSpacedButtons.Visibility = spaced;
+            spReview.Visibility = spaced;
         }
 
         public static readonly DependencyProperty CardFaceCanvasProperty =
@@ -160,9 +168,19 @@ namespace USHistoryFlashcards
             }
 
             // Stopping playback rebuilds the list, so any shuffle and removals made while playing
-            // are discarded.
+            // are discarded. curCard then points again at the card on screen, which the next
+            // answer grades; a card the new list lacks gives way to its first card.
+            int shownCard = curCard >= 0 ? cardIndexList[curCard] : -1;
             ResetCollections();
             updateMissedCountText();
+            curCard = cardIndexList.IndexOf(shownCard);
+            if (curCard < 0)
+            {
+                SetCard(0);
+                return;
+            }
+            TxtCardIndex.Text = (curCard + 1).ToString();
+            TxtCardCount.Text = cardIndexList.Count.ToString();
         }
 
         /// <summary>
