@@ -99,7 +99,16 @@ namespace USHistoryFlashcards
                 // afterwards, so later changes to the element are not reflected until a new
                 // CardFace is made.
                 if (canvas == null)
+                {
                     canvas = GetCanvas();
+                    // Text boxes loaded from the library get the Cut/Copy/Paste menu, as a new
+                    // one does.
+                    foreach (UIElement child in canvas.Children)
+                    {
+                        if (child is RichTextBox)
+                            new RTBController(child as RichTextBox);
+                    }
+                }
                 return canvas;
             }
         }

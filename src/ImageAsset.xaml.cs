@@ -72,6 +72,16 @@ namespace USHistoryFlashcards
             Height = imageSize.Height;
         }
 
+        /// <summary>
+        /// A page visual never joins the live tree, so it raises no Loaded: a printed face reads
+        /// its stored picture through this, and shows it, or the file name, at once.
+        /// </summary>
+        public void LoadNow()
+        {
+            UserControl_Loaded(this, null);
+            if (Image.Source != null) LoadingDone(); else LoadingFailed();
+        }
+
         #endregion
 
         #region Event Handlers

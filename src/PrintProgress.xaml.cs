@@ -101,7 +101,18 @@ namespace USHistoryFlashcards
             border.BorderThickness = new Thickness(1);
             border.Margin = new Thickness(0, 0, 0, 24);
             border.HorizontalAlignment = HorizontalAlignment.Left;
-            border.Child = Storage.LoadCardFace(card.StorageElement, isFront);
+            Canvas canvas = Storage.LoadCardFace(card.StorageElement, isFront);
+            border.Child = canvas;
+
+            // Image assets read their picture on Loaded, which a page visual never raises.
+            foreach (UIElement child in canvas.Children)
+            {
+                ImageAsset imageAsset = child as ImageAsset;
+                if (imageAsset != null && imageAsset.ImageFile != null)
+                {
+                    imageAsset.LoadNow();
+                }
+            }
 
             return border;
         }

@@ -27,6 +27,8 @@ namespace USHistoryFlashcards
         // so create our own context menu
         private void RTB_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
+            // Handled, so Silverlight does not show its own context menu over this one.
+            e.Handled = true;
             // A new menu is built on every right click, bound to this text box.
             RTBContextMenu RTBcontextMenu = new RTBContextMenu(_rtb);
             // Position is taken relative to the root visual so the menu opens under the pointer

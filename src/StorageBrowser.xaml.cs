@@ -244,6 +244,7 @@ namespace USHistoryFlashcards
 		private void CardSet_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
 		   var item = (sender as FrameworkElement).DataContext as CardSet;
+		   TreeViewStorage.SelectItem(item);
 		   // Clicking a set shows it and selects its first card.
 		   RaiseSelectedCardSetChanged(item, true);
 		}
@@ -516,6 +517,7 @@ namespace USHistoryFlashcards
 		/// <param name="e"></param>
 		private void CardGroup_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
+			TreeViewStorage.SelectItem((sender as FrameworkElement).DataContext as CardGroup);
 			// Clicking a group clears the shown set and does not select a first card.
 			RaiseSelectedCardSetChanged(null, false);
 		}

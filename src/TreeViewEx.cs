@@ -50,19 +50,26 @@ namespace USHistoryFlashcards
         /// </summary>
         protected override void OnSelectedItemChanged(RoutedPropertyChangedEventArgs<object> e)
         {
+            SelectItem(e.NewValue as EditingBase);
+            base.OnSelectedItemChanged(e);
+        }
+        /// <summary>
+        /// Also called for a click on an item: the tree raises no SelectedItemChanged for a click
+        /// on its current item, which a plain click must still leave alone selected.
+        /// </summary>
+        public void SelectItem(EditingBase newItem)
+        {
             if (!ctrlDown)
             {
                 foreach (EditingBase item in selectedItems)
                     item.IsSelected = false;
                 selectedItems.Clear();
             }
-            EditingBase newItem = e.NewValue as EditingBase;
             if (newItem != null && !selectedItems.Contains(newItem))
             {
                 newItem.IsSelected = true;
                 selectedItems.Add(newItem);
             }
-            base.OnSelectedItemChanged(e);
         }
         /// Can't use the KeyDown because the textbox will capture the key before the 
         /// treeview see it. So instead, KeyUp
