@@ -170,7 +170,7 @@ namespace USHistoryFlashcards
             // Stopping playback rebuilds the list, so any shuffle and removals made while playing
             // are discarded. curCard then points again at the card on screen, which the next
             // answer grades; a card the new list lacks gives way to its first card.
-            int shownCard = curCard >= 0 ? cardIndexList[curCard] : -1;
+            int shownCard = curCard >= 0 && curCard < cardIndexList.Count ? cardIndexList[curCard] : -1;
             ResetCollections();
             updateMissedCountText();
             curCard = cardIndexList.IndexOf(shownCard);
