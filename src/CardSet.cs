@@ -80,8 +80,8 @@ namespace USHistoryFlashcards {
                     loaded = value;
                     NotifyPropertyChanged("IsLoaded");
 
-                    // Unloading drops each face thumbnail.
-                    if (!IsLoaded) {
+                    // Unloading drops each face thumbnail; cards never read have none.
+                    if (!IsLoaded && cards != null) {
                         foreach (var card in cards) {
                             card.FrontFace.Thumbnail = null;
                             card.BackFace.Thumbnail = null;
@@ -108,8 +108,8 @@ namespace USHistoryFlashcards {
                     roCards = new ReadOnlyObservableCollection<Card>(cards);
 
                     // Cards load once, on first read; until then the cards field is null, so
-                    // AddCard, AddCardToCacheManually, RemoveCard and unloading need Cards to
-                    // have been read first.
+                    // AddCard, AddCardToCacheManually and RemoveCard need Cards to have been
+                    // read first.
                     Storage.LoadCards(StorageElement, this, cards);
                     cardsLoaded = true;
                 }
