@@ -139,15 +139,13 @@ namespace USHistoryFlashcards
 		{
 			// DoWork stores any caught exception in Result instead of letting it escape, so a
 			// non-null Result here always means the copy failed; the dialog still closes and Done
-			// still reports success.
+			// reports the failure.
 			if(e.Result != null)
 			{
 				MessageBox.Show(((Exception)e.Result).Message);
 			}
 			DialogResult = true;
-			// Done is raised with true even after a failed copy, so listeners cannot tell success
-			// from failure through this flag.
-			OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupEvent, true));
+			OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupEvent, e.Result == null));
 		}
 
 		private void worker_DoWork(object sender, DoWorkEventArgs e)
@@ -238,7 +236,7 @@ namespace USHistoryFlashcards
 				MessageBox.Show(((Exception)e.Result).Message);
 			}
 			DialogResult = true;
-			OnDone(new BackupRestoreArgs(BackupRestoreArgs.RestoreEvent, true));
+			OnDone(new BackupRestoreArgs(BackupRestoreArgs.RestoreEvent, e.Result == null));
 		}
 
 		private void worker_DoWork2(object sender, DoWorkEventArgs e)
@@ -316,7 +314,7 @@ namespace USHistoryFlashcards
 				MessageBox.Show(((Exception)e.Result).Message);
 			}
 			DialogResult = true;
-			OnDone(new BackupRestoreArgs(BackupRestoreArgs.DeleteEvent, true));
+			OnDone(new BackupRestoreArgs(BackupRestoreArgs.DeleteEvent, e.Result == null));
 		}
 
 		private void worker_DoWork3(object sender, DoWorkEventArgs e)
@@ -345,10 +343,12 @@ namespace USHistoryFlashcards
 
 		/// <summary>
 		/// Unlike Backup, Restore and Delete, this method shows the dialog itself and returns
-		/// nothing; a refused space request or an exception leaves the dialog unshown.
+		/// nothing; a refused space request or an exception leaves the dialog unshown and raises
+		/// Done with false at once.
 		/// </summary>
 		public void ImportIsolatedStorage()
 		{
+			bool result = false;
 			try
 			{
 				long size = CalculateHistorySize(StorageSystemLocal.Instance, "");
@@ -365,11 +365,16 @@ namespace USHistoryFlashcards
 					worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted4);
 					worker.RunWorkerAsync();
 					Show();
+					result = true;
 				}
 			}
 			catch(Exception ex)
 			{
 				Error(ex);
+			}
+			if(!result)
+			{
+				OnDone(new BackupRestoreArgs(BackupRestoreArgs.ImportEvent, false));
 			}
 		}
 
@@ -385,7 +390,7 @@ namespace USHistoryFlashcards
 				MessageBox.Show(((Exception)e.Result).Message);
 			}
 			DialogResult = true;
-			OnDone(new BackupRestoreArgs(BackupRestoreArgs.ImportEvent, true));
+			OnDone(new BackupRestoreArgs(BackupRestoreArgs.ImportEvent, e.Result == null));
 		}
 
 		private void worker_DoWork4(object sender, DoWorkEventArgs e)
@@ -459,7 +464,7 @@ namespace USHistoryFlashcards
 				MessageBox.Show(((Exception)e.Result).Message);
 			}
 			DialogResult = true;
-			OnDone(new BackupRestoreArgs(BackupRestoreArgs.ExportEvent, true));
+			OnDone(new BackupRestoreArgs(BackupRestoreArgs.ExportEvent, e.Result == null));
 		}
 
 		private void worker_DoWork5(object sender, DoWorkEventArgs e)

@@ -410,10 +410,9 @@ namespace USHistoryFlashcards
 					}
 					else
 					{
-						// Drops the two leading dashes and any following spaces, so "-- Front
-						// Boston Tea Party" becomes "Front Boston Tea Party"; the word "Front"
-						// stays in the card text.
-						s = s.Remove(0, 2).TrimStart(new char[] { ' ' });
+						// Drops the "-- Front" marker and any following spaces, so "-- Front
+						// Boston Tea Party" becomes "Boston Tea Party".
+						s = s.Remove(0, "-- Front".Length).TrimStart(new char[] { ' ' });
 
 						// Each imported card holds two TEXT assets in order: assetFront first, then
 						// assetBack, each filling the whole canvas.
@@ -451,9 +450,9 @@ namespace USHistoryFlashcards
 						{
 							if (s.StartsWith("-- Back"))
 							{
-								// A "-- Back" marker line is trimmed the same way as the front
-								// line and kept as the first paragraph of the back text.
-								s = s.Remove(0, 2).TrimStart(new char[] { ' ' });
+								// A "-- Back" marker is dropped the same way as the front one;
+								// the rest of its line is the first paragraph of the back text.
+								s = s.Remove(0, "-- Back".Length).TrimStart(new char[] { ' ' });
 							}
 
 							Run backRun = new Run();
@@ -529,8 +528,8 @@ namespace USHistoryFlashcards
 		/// <param name="e"></param>
 		private void ImportFromZip_Click(object sender, RoutedEventArgs e)
 		{
-			// Storage is unloaded before the restore starts. It is reloaded only if the restore
-			// reports success.
+			// Storage is unloaded before the restore starts. It is reloaded when the restore is
+			// done, whether it succeeded, failed or never started.
 			this.Unload();
 
 			BackupRestore backupRestore = new BackupRestore();
@@ -539,7 +538,7 @@ namespace USHistoryFlashcards
 		}
 
 		/// <summary>
-		/// Reload if successful
+		/// Reload what storage now holds
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
@@ -550,10 +549,9 @@ namespace USHistoryFlashcards
 			// twice.
 			backupRestore.Done -= new EventHandler<BackupRestoreArgs>(backupRestore_Done);
 
-			if (e.Success)
-			{
-				this.Load();
-			}
+			// A failed import leaves storage as the copy left it; loading it keeps the browser
+			// from staying empty with no card groups.
+			this.Load();
 		}
 
 		/// <summary>
