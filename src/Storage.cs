@@ -120,6 +120,9 @@ namespace USHistoryFlashcards
                             {
                                 StorageSystem.CopyStreams(memStrm2, strm);
                             }
+                            // The dirty flag is cleared only once the file is written, so a failed
+                            // save or refused space leaves the changes to be saved again.
+                            IsDirty = false;
                         }
                     }
                 }
@@ -128,8 +131,6 @@ namespace USHistoryFlashcards
             {
                 MessageBox.Show(ex.Message, "Failed to save", MessageBoxButton.OK);
             }
-            // The dirty flag is cleared even when saving failed or space was refused.
-            IsDirty = false;
         }
 
         /// <summary>
@@ -541,7 +542,8 @@ namespace USHistoryFlashcards
                                 if (block is Paragraph)
                                 {
                                     var paragraph = block as Paragraph;
-                                    foreach (Run item in paragraph.Inlines)
+                                    // Line breaks and other inlines hold no Run text of their own.
+                                    foreach (Run item in paragraph.Inlines.OfType<Run>())
                                     {
                                         lines.Add(item.Text);
                                     }
