@@ -140,8 +140,8 @@ namespace USHistoryFlashcards
         }
 
         /// <summary>
-        /// Runs on the UI thread. Every Status case clears isWorkerBusy at the end, which releases
-        /// a worker waiting in BackgroundWorker_ReportStatus.
+        /// Runs on the UI thread. Every Status case that BackgroundWorker_ReportStatus posts clears
+        /// isWorkerBusy at the end, which releases a worker waiting there.
         /// </summary>
         void BackgroundWorker_ReportImageDownloadProgress(object sender, ProgressChangedEventArgs e)
         {
@@ -163,7 +163,9 @@ namespace USHistoryFlashcards
                     case Status.DOWNLOAD_PROGRESS:
                         LoaderProgressBar2.Value = e.ProgressPercentage;
                         LoaderProgressBar2.IsIndeterminate = false;
-                        break;
+                        // Posted by the web client, not by BackgroundWorker_ReportStatus, so a
+                        // queued report must not release a worker waiting on another status.
+                        return;
                     case Status.IMAGE_ERROR:
                         numLinkedImagesFailedToLoad++;
                         break;
@@ -204,8 +206,8 @@ namespace USHistoryFlashcards
                     {
                         string urlValue = HttpUtility.HtmlDecode(url.Value);
 
-                        // OpenReadCompleted is removed again inside its own handler, so adding it
-                        // per image keeps one subscription per download.
+                        // Both handlers are removed again inside the completed handler, so adding
+                        // them per image keeps one subscription per download.
                         imageDownloadManager.OpenReadCompleted += new OpenReadCompletedEventHandler(ImageDownloadManager_OpenReadCompleted);
                         imageDownloadManager.DownloadProgressChanged += new DownloadProgressChangedEventHandler(ImageDownloadManager_OpenReadProgressChanged);
                         currentLinkedImagesAsset = imageAsset;
@@ -254,8 +256,10 @@ namespace USHistoryFlashcards
         void ImageDownloadManager_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
             WebClient w = sender as WebClient;
-            // Removes this handler so the next image can add it again without running it twice.
+            // Removes both handlers so the next image can add them again without running them
+            // twice.
             w.OpenReadCompleted -= new OpenReadCompletedEventHandler(ImageDownloadManager_OpenReadCompleted);
+            w.DownloadProgressChanged -= new DownloadProgressChangedEventHandler(ImageDownloadManager_OpenReadProgressChanged);
 
             if (e.Error == null)
             {
@@ -321,7 +325,7 @@ namespace USHistoryFlashcards
             if (numLinkedImagesFailedToLoad > 0)
             {
                 ProgressMessage.Text += Language.instance.CompletedDownloadingImages;
-                ProgressMessage.Text += Language.instance.CompletedDownloadingImageSuccessesPartString + numLinkedImagesFailedToLoad + Language.instance.ImageDownloadingNumberOutOfNumCompletedPartString + numLinkedImagesToLoad + Language.instance.CompletedWithErrors;
+                ProgressMessage.Text += Language.instance.CompletedDownloadingImageSuccessesPartString + (numLinkedImagesLoaded - numLinkedImagesFailedToLoad) + Language.instance.ImageDownloadingNumberOutOfNumCompletedPartString + numLinkedImagesToLoad + Language.instance.CompletedWithErrors;
             }
             else
             {
@@ -492,7 +496,7 @@ namespace USHistoryFlashcards
             public string ImageDownloadingOutOfPartString = " of ";
             public string ImageDownloadingNumberOutOfNumCompletedPartString = ") ";
             public string CompletedDownloadingImages = " Done.";
-            public string CompletedDownloadingImageSuccessesPartString = " (Failed: ";
+            public string CompletedDownloadingImageSuccessesPartString = " (Succeeded: ";
             public string CompletedWithErrors = " images in all; completed with errors.";
             public string CompletedDownloadingImagesSuccessfully = " Done: every linked image was downloaded.";
             public string RemovingImages = "Removing the stored copies of linked images...";
