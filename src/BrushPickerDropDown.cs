@@ -170,9 +170,10 @@ namespace USHistoryFlashcards{
 			var dropDown = d as BrushPickerDropDown;
 			var isOpen = (bool)e.NewValue;
 
-			// Throws if this runs before OnApplyTemplate has found the Chooser part, because
-			// comboBoxChooser is still null until then.
-			dropDown.comboBoxChooser.IsDropDownOpen = isOpen;
+			// Before OnApplyTemplate has found the Chooser part there is nothing to open yet;
+			// OnApplyTemplate applies the value then.
+			if (dropDown.comboBoxChooser != null)
+				dropDown.comboBoxChooser.IsDropDownOpen = isOpen;
 		}
 
         /// <summary>
@@ -195,12 +196,13 @@ namespace USHistoryFlashcards{
             }
             comboBoxChooser.ItemsSource = Brushes;
 
-            // A SelectedBrush set before the template existed was not reflected in the list, so it
-            // is applied now.
+            // A SelectedBrush or IsDropDownOpen set before the template existed was not reflected
+            // in the list, so each is applied now.
             if (SelectedBrush != null)
             {
                 UpdateCustomBrush(SelectedBrush);
             }
+            comboBoxChooser.IsDropDownOpen = IsDropDownOpen;
 
 			// Handlers are attached after the initial selection so that syncing SelectedBrush does
 			// not feed back through SelectionChanged during setup.

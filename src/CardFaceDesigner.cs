@@ -98,10 +98,13 @@ namespace USHistoryFlashcards
         /// <summary>
         /// Each "&lt;br&gt;" or "&lt;BR&gt;" becomes its own line between newlines, so
         /// "a&lt;br&gt;b" splits into "a", "&lt;br&gt;", "b"; the marker itself is kept as a
-        /// separate entry, and a marker at either end yields an empty entry.
+        /// separate entry, and a marker at either end yields an empty entry. A marker that already
+        /// stands alone is one entry, so a later edit does not split it again.
         /// </summary>
         static string[] SplitRunOn(string str)
         {
+            if (str == "<br>")
+                return new string[] { str };
             str = str.Replace("<br>", "\n<br>\n");
             str = str.Replace("<BR>", "\n<br>\n");
             return str.Split(new char[] { '\n' });
@@ -119,9 +122,11 @@ namespace USHistoryFlashcards
                 {
                     foreach (var ri in (p as Paragraph).Inlines)
                     {
-                        // Every inline is cast to Run; a non-Run inline gives null here and r.Text
-                        // would then throw.
+                        // Only Runs hold text to split; a line break or other inline is passed
+                        // over.
                         Run r = ri as Run;
+                        if (r == null)
+                            continue;
                         string[] lines = SplitRunOn(r.Text);
                         if (lines.Length > 1)
                         {

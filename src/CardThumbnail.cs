@@ -136,14 +136,19 @@ namespace USHistoryFlashcards
         //+----------------------------------------------------------------------------------------------------
         Canvas thumbnailsCanvas;
         /// <summary>
-        /// This requires a non-null CardFace. It runs on every Loaded and every CardFace change, so
-        /// each call replaces any canvas that is already staged.
+        /// A null CardFace clears the content and stages nothing. It runs on every Loaded and every
+        /// CardFace change, so each call replaces any canvas that is already staged.
         /// </summary>
         private void RebuildThumbnail()
         {
             // This must run before thumbnailsCanvas is reassigned, or the previous canvas stays
             // staged with its Loaded handler still attached.
             RemoveThumbnailStagingArea();
+            if (CardFace == null)
+            {
+                Content = null;
+                return;
+            }
             // Until the staged canvas loads, the binding shows this transparent image rather than
             // an outdated thumbnail.
             CardFace.Thumbnail = CreateBlankThumbnail();
