@@ -573,6 +573,8 @@ namespace USHistoryFlashcards
 
         private void ColorPicker_DropDownClosed(object sender, EventArgs e)
         {
+            if (selectedDesigner == null)
+                return;
             RichTextBox rtb = selectedDesigner.SelectedElement as RichTextBox;
             if (rtb != null)
             {

@@ -27,17 +27,17 @@ namespace USHistoryFlashcards
             {
                 if (IsImageFile(file.Extension))
                 {
-                    // The stream is not disposed here; ImportImage takes it and reads it through
-                    // Storage.ImportFile.
-                    var s = file.OpenRead();
-                    ImportImage(s, designer);
+                    // ImportImage reads the stream through Storage.ImportFile; it is disposed once
+                    // that returns.
+                    using (var s = file.OpenRead())
+                        ImportImage(s, designer);
                 }
                 else
                 {
                     if (IsMediaFile(file.Extension))
                     {
-                        var s = file.OpenRead();
-                        ImportMedia(s, designer);
+                        using (var s = file.OpenRead())
+                            ImportMedia(s, designer);
                     }
                 }
             }
@@ -169,10 +169,11 @@ namespace USHistoryFlashcards
                 if (f != null)
                 {
                     var fonts = CBoxFonts.Items.Cast<ComboBoxItem>();
-                    // First() throws if the selection's font is not one of the combo box tags; a
+                    // A font that is not one of the combo box tags leaves the box as it was; a
                     // mixed selection returns a non-FontFamily value and skips this.
-                    ComboBoxItem item = fonts.Where(i => (string)i.Tag == f.Source).First();
-                    CBoxFonts.SelectedItem = item;
+                    ComboBoxItem item = fonts.Where(i => (string)i.Tag == f.Source).FirstOrDefault();
+                    if (item != null)
+                        CBoxFonts.SelectedItem = item;
                 }
 
                 // FontSizeProperty
@@ -290,10 +291,13 @@ namespace USHistoryFlashcards
         /// </summary>
         public void OnInsertMediaFromFile()
         {
-            Stream s = BrowseForFile("Audio and Video Files (.mp3; .mp4; .wmv)|*.mp3;*.mp4;*.wmv");
-            if (s != null)
+            // The stream is disposed when this returns, after ImportMedia has used it.
+            using (Stream s = BrowseForFile("Audio and Video Files (.mp3; .mp4; .wmv)|*.mp3;*.mp4;*.wmv"))
             {
-                ImportMedia(s);
+                if (s != null)
+                {
+                    ImportMedia(s);
+                }
             }
         }
 
@@ -309,12 +313,14 @@ namespace USHistoryFlashcards
             pw.Closed += (b, c) =>
             {
                 string url = (b as PromptWindow).Answer;
-                // Blank or cancelled prompts add nothing.
-                if ((b as PromptWindow).DialogResult == true && !string.IsNullOrWhiteSpace(url))
+                Uri uri;
+                // Blank, malformed or cancelled prompts add nothing.
+                if ((b as PromptWindow).DialogResult == true && !string.IsNullOrWhiteSpace(url)
+                    && Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out uri))
                 {
-                    // A relative or absolute URL is accepted as typed; a malformed one makes the
-                    // Uri constructor throw.
-                    AddToDesignerAndSelect(new MediaPlayer(new Uri(url, UriKind.RelativeOrAbsolute)) { Width = 256, Height = 192 });
+                    // A relative or absolute URL is accepted as typed; MediaPlayer reports one
+                    // that is not an absolute http or https address.
+                    AddToDesignerAndSelect(new MediaPlayer(uri) { Width = 256, Height = 192 });
                 }
             };
 
