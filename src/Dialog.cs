@@ -85,13 +85,15 @@ namespace USHistoryFlashcards
                 // Location, e.g. (120, 40) puts it 120 right and 40 down.
                 content.HorizontalAlignment = HorizontalAlignment.Left;
                 content.VerticalAlignment = VerticalAlignment.Top;
-                content.Margin = new Thickness(Location.X, Location.Y, 0, 0);
                 // The content is added after the overlay so it sits above it; clicks on the
                 // content never reach the overlay handlers.
                 grid.Children.Add(content);
                 overlayCanvas.MouseRightButtonDown += OnOverlayMouseRightClick;
-                UpdateSize();
             }
+            // Every Show places the content at its own location and sizes the overlay to the
+            // plug-in as it is now, which may have been resized while the dialog was closed.
+            content.Margin = new Thickness(Location.X, Location.Y, 0, 0);
+            UpdateSize();
         }
         void Content_Resized(object sender, EventArgs args)
         {

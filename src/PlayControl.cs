@@ -399,10 +399,11 @@ namespace USHistoryFlashcards
 
             index = 0;
 
-            // A failed card from an earlier day also matches the missed query above, so its index
-            // can appear twice in cardIndexList.
+            // A failed card from an earlier day is left to the missed query above, so each index
+            // appears once in cardIndexList.
             IEnumerable<Card> searchResults3 = cards.Where(card => ((card.LastViewed.HasValue) && (card.LastViewed.Value.Date < today)
-                                                    && (card.NextView.HasValue) && (card.NextView.Value.Date <= today)));
+                                                    && (card.NextView.HasValue) && (card.NextView.Value.Date <= today)
+                                                    && (card.LastViewed.Value.Date != card.NextView.Value.Date)));
             int[] indices3 = new int[searchResults3.Count()];
 
             foreach (Card card in searchResults3)

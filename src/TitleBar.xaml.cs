@@ -37,7 +37,8 @@ namespace USHistoryFlashcards
 
         /// <summary>
         /// Any left press on the bar counts toward a double click. Two presses within 700 ms toggle
-        /// maximise and restore, and the timer is then cleared, so a third press starts a new pair.
+        /// maximise and restore, and the timer is then cleared, so a third press starts a new pair;
+        /// a later press restarts the timer.
         /// </summary>
         void MoveWindow(object sender, MouseButtonEventArgs e)
         {
@@ -53,9 +54,13 @@ namespace USHistoryFlashcards
                 if (elapsed != null && elapsed <= doubleClickT)
                 {
                     BtnMaxRestore_Click(null, null);
+                    _WindowMoveTimer = null;
                 }
-
-                _WindowMoveTimer = null;
+                else
+                {
+                    // A press too late for the pair is the first press of the next one.
+                    _WindowMoveTimer = DateTime.Now;
+                }
             }
 
             // DragMove is called only when running out of browser with elevated permissions;

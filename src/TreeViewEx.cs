@@ -87,6 +87,9 @@ namespace USHistoryFlashcards
 
             if (editable1 != null)
             {
+                // F2 again during an edit leaves it as it is: its original text and handlers stay.
+                if (editable1.IsEditing)
+                    return;
                 // The item is flagged as editing first so its template can show the text box
                 // before it is searched for.
                 editable1.IsEditing = true;
