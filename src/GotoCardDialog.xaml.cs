@@ -6,13 +6,11 @@ namespace USHistoryFlashcards
 {
 	public partial class GotoCardDialog : ChildWindow
 	{
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public GotoCardDialog()
         {
             InitializeComponent();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void KeyGrid_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
             // Enter and Escape close the dialog from the keyboard just as the OK and Cancel
@@ -27,7 +25,6 @@ namespace USHistoryFlashcards
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void Dialog_Loaded(object sender, RoutedEventArgs e)
         {
             // Focusing and selecting the number on load lets the user type a new card number
@@ -36,13 +33,11 @@ namespace USHistoryFlashcards
             CardNumber.SelectAll();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
             this.DialogResult = true;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             this.DialogResult = false;

@@ -7,7 +7,6 @@ namespace USHistoryFlashcards
 	public partial class Print4 : Page
 	{
 		// Executes when the user navigates to this page.
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected override void OnNavigatedTo(NavigationEventArgs e)
 		{
 		}

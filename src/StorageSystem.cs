@@ -35,7 +35,6 @@ namespace USHistoryFlashcards
         public abstract bool RequestTotalSpace(long amount);
 
         // For debugging
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void DumpDirectory(string path = "")
         {
             // Enumerating each level, then recursing into every subdirectory, walks the whole tree
@@ -50,7 +49,6 @@ namespace USHistoryFlashcards
                 DumpDirectory(Path.Combine(path, dirName));
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void CopyFrom(StorageSystem source, string srcPath, string dstPath)
         {
             // A missing source file is silently skipped and the destination is left untouched.
@@ -65,7 +63,6 @@ namespace USHistoryFlashcards
                 }
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void CopyStreams(Stream inputStream, Stream outputStream)
         {
             // Rewinds so a stream already read from is copied whole, which requires a seekable

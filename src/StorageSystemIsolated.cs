@@ -21,7 +21,6 @@ namespace USHistoryFlashcards
         /// </summary>
         public static StorageSystemIsolated Instance
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 // The storage system is just an empty wrapper around some static 
@@ -34,12 +33,10 @@ namespace USHistoryFlashcards
         #endregion
 
         #region Private Constructors and Destructors
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private StorageSystemIsolated() { }
         #endregion
         
         #region Public and Protected Methods
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override FileStream OpenFileForReading(string path)
         {
             FileStream result = null;
@@ -55,7 +52,6 @@ namespace USHistoryFlashcards
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override FileStream OpenFileForWriting(string path)
         {
             FileStream result = null;
@@ -70,7 +66,6 @@ namespace USHistoryFlashcards
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void DeleteFile(string path)
         {
             using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication())
@@ -83,7 +78,6 @@ namespace USHistoryFlashcards
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override bool FileExists(string path)
         {
             bool result = false;
@@ -96,7 +90,6 @@ namespace USHistoryFlashcards
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override long GetFileSize(string path)
         {
             long result = 0;
@@ -118,7 +111,6 @@ namespace USHistoryFlashcards
         }
 
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void CreateDirectory(string path)
         {
             using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication())
@@ -131,7 +123,6 @@ namespace USHistoryFlashcards
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void DeleteDirectory(string path)
         {
             using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication())
@@ -157,7 +148,6 @@ namespace USHistoryFlashcards
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override bool DirectoryExists(string path)
         {
             bool result = false;
@@ -170,7 +160,6 @@ namespace USHistoryFlashcards
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override IEnumerable<string> GetFileNames(string path)
         {
             List<string> result = new List<string>();
@@ -192,7 +181,6 @@ namespace USHistoryFlashcards
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override IEnumerable<string> GetDirectoryNames(string path)
         {
             List<string> result = new List<string>();
@@ -211,7 +199,6 @@ namespace USHistoryFlashcards
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override bool RequestFreeSpace(long amount)
         {
             bool isAvailable = false;
@@ -254,7 +241,6 @@ namespace USHistoryFlashcards
             return isAvailable;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override bool RequestTotalSpace(long amount)
         {
             bool isAvailable = false;

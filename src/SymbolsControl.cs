@@ -25,7 +25,6 @@ using System.Windows.Media.Animation;
         /// <summary>
         /// The guard makes repeated calls load the XAML only once.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 [System.Diagnostics.DebuggerNonUserCodeAttribute()]
 public void InitializeComponent() {
             if (_contentLoaded) {

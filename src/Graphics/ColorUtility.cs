@@ -10,7 +10,6 @@ namespace USHistoryFlashcards.Graphics
 
         private const byte MaxComponent = 255;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public System.Windows.Media.Color ColorFromSpectrum(double position)
         {
             // Scales a 0..1 position so each of the six hue segments spans 255 steps; 0.5 gives
@@ -40,7 +39,6 @@ namespace USHistoryFlashcards.Graphics
             return System.Windows.Media.Colors.Black;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string ToColorString(System.Windows.Media.Color color)
         {
             return string.Format(av.ari(8346),
@@ -49,7 +47,6 @@ namespace USHistoryFlashcards.Graphics
                 color.B.ToString(av.ari(8386)));
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public System.Windows.Media.Color ColorFromHsv(double hue, double saturation, double value)
         {
             // Hue is taken in degrees; 360 and above wrap to 0 below, so 360 and 0 give the same
@@ -90,7 +87,6 @@ namespace USHistoryFlashcards.Graphics
             return System.Windows.Media.Color.FromArgb(255, gray, gray, gray);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public t ColorToHsv(System.Windows.Media.Color color)
         {
             double red = color.R / 255d;
