@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using d;
 using USHistoryFlashcards.Graphics;
 
 namespace USHistoryFlashcards
@@ -55,7 +54,7 @@ namespace USHistoryFlashcards
         {
             if (!picking)
             {
-                t hsv = colorUtility.ColorToHsv(SelectedColor);
+                HsvColor hsv = colorUtility.ColorToHsv(SelectedColor);
                 hue = hsv.Hue;
                 saturation = hsv.Saturation;
                 brightness = hsv.Value;

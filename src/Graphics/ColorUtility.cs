@@ -1,4 +1,3 @@
-using d;
 using h;
 using System;
 
@@ -87,7 +86,7 @@ namespace USHistoryFlashcards.Graphics
             return System.Windows.Media.Color.FromArgb(255, gray, gray, gray);
         }
 
-        public t ColorToHsv(System.Windows.Media.Color color)
+        public HsvColor ColorToHsv(System.Windows.Media.Color color)
         {
             double red = color.R / 255d;
             double green = color.G / 255d;
@@ -130,7 +129,7 @@ namespace USHistoryFlashcards.Graphics
             {
                 hue = 0;
             }
-            return new t(hue, saturation, max);
+            return new HsvColor(hue, saturation, max);
         }
     }
 }

@@ -1,11 +1,11 @@
-namespace d
+namespace USHistoryFlashcards.Graphics
 {
     /// <summary>
     /// A colour in hue, saturation and value form, as ColorUtility.ColorToHsv returns it.
     /// </summary>
-    internal class t
+    internal class HsvColor
     {
-        public t(double hue, double saturation, double value)
+        public HsvColor(double hue, double saturation, double value)
         {
             Hue = hue;
             Saturation = saturation;
