@@ -21,19 +21,19 @@ namespace USHistoryFlashcards.Graphics
             switch ((int)(position / 255))
             {
                 case 0: return System.Windows.Media.Color.FromArgb(
-                    (byte)(255), (byte)(255), (byte)(rising), (byte)(0));
+                    MaxComponent, MaxComponent, rising, MinComponent);
                 case 1: return System.Windows.Media.Color.FromArgb(
-                    (byte)(255), (byte)(falling), (byte)(255), (byte)(0));
+                    MaxComponent, falling, MaxComponent, MinComponent);
                 case 2: return System.Windows.Media.Color.FromArgb(
-                    (byte)(255), (byte)(0), (byte)(255), (byte)(rising));
+                    MaxComponent, MinComponent, MaxComponent, rising);
                 case 3: return System.Windows.Media.Color.FromArgb(
-                    (byte)(255), (byte)(0), (byte)(falling), (byte)(255));
+                    MaxComponent, MinComponent, falling, MaxComponent);
                 case 4: return System.Windows.Media.Color.FromArgb(
-                    (byte)(255), (byte)(rising), (byte)(0), (byte)(255));
+                    MaxComponent, rising, MinComponent, MaxComponent);
                 case 5: return System.Windows.Media.Color.FromArgb(
-                    (byte)(255), (byte)(255), (byte)(0), (byte)(falling));
+                    MaxComponent, MaxComponent, MinComponent, falling);
                 case 6: return System.Windows.Media.Color.FromArgb(
-                    (byte)(255), (byte)(255), (byte)(rising), (byte)(0));
+                    MaxComponent, MaxComponent, rising, MinComponent);
             }
             return System.Windows.Media.Colors.Black;
         }
@@ -65,25 +65,25 @@ namespace USHistoryFlashcards.Graphics
                 switch (sector)
                 {
                     case 0: return System.Windows.Media.Color.FromArgb(
-                        (byte)(255), (byte)(high), (byte)(rising), (byte)(low));
+                        MaxComponent, high, rising, low);
                     case 1: return System.Windows.Media.Color.FromArgb(
-                        (byte)(255), (byte)(falling), (byte)(high), (byte)(low));
+                        MaxComponent, falling, high, low);
                     case 2: return System.Windows.Media.Color.FromArgb(
-                        (byte)(255), (byte)(low), (byte)(high), (byte)(rising));
+                        MaxComponent, low, high, rising);
                     case 3: return System.Windows.Media.Color.FromArgb(
-                        (byte)(255), (byte)(low), (byte)(falling), (byte)(high));
+                        MaxComponent, low, falling, high);
                     case 4: return System.Windows.Media.Color.FromArgb(
-                        (byte)(255), (byte)(rising), (byte)(low), (byte)(high));
+                        MaxComponent, rising, low, high);
                     case 5: return System.Windows.Media.Color.FromArgb(
-                        (byte)(255), (byte)(high), (byte)(low), (byte)(falling));
+                        MaxComponent, high, low, falling);
                 }
                 // Reached only for a negative hue, which floors to a negative sector; the result
                 // is fully transparent.
-                return System.Windows.Media.Color.FromArgb(0, 0, 0, 0);
+                return System.Windows.Media.Color.FromArgb(MinComponent, MinComponent, MinComponent, MinComponent);
             }
             // Zero or negative saturation ignores hue and yields a gray of the given brightness.
             byte gray = (byte)(value * 255);
-            return System.Windows.Media.Color.FromArgb(255, gray, gray, gray);
+            return System.Windows.Media.Color.FromArgb(MaxComponent, gray, gray, gray);
         }
 
         public HsvColor ColorToHsv(System.Windows.Media.Color color)
