@@ -17,7 +17,7 @@ namespace USHistoryFlashcards
 		internal Grid LayoutRoot;
 		internal Button CancelButton;
 		internal Button OKButton;
-		internal ProgressBar progressBar1;
+		internal ProgressBar progressBar;
 		private bool _contentLoaded;
 
 		#endregion
@@ -106,14 +106,14 @@ namespace USHistoryFlashcards
 				if(Storage.BackupStorage.RequestFreeSpace(size))
 				{
 					Title = "Backing up...";
-					progressBar1.Minimum = 0;
-					progressBar1.Maximum = Storage.MainStorage.GetFileNames(App.DATA_DIR).Count();
-					progressBar1.Value = 0;
+					progressBar.Minimum = 0;
+					progressBar.Maximum = Storage.MainStorage.GetFileNames(App.DATA_DIR).Count();
+					progressBar.Value = 0;
 					BackgroundWorker worker = new BackgroundWorker();
 					worker.WorkerReportsProgress = true;
-					worker.DoWork += new DoWorkEventHandler(worker_DoWork);
-					worker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged);
-					worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
+					worker.DoWork += new DoWorkEventHandler(backupWorker_DoWork);
+					worker.ProgressChanged += new ProgressChangedEventHandler(backupWorker_ProgressChanged);
+					worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backupWorker_RunWorkerCompleted);
 					// Copying runs on a background thread so the progress bar can repaint;
 					// progress and completion callbacks come back to the thread that started the
 					// worker.
@@ -128,14 +128,14 @@ namespace USHistoryFlashcards
 			return result;
 		}
 
-		private void worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
+		private void backupWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
 		{
 			// Each report adds one rather than reading the reported value, which keeps the bar in
 			// step with the worker as long as every report follows exactly one copied file.
-			progressBar1.Value++;
+			progressBar.Value++;
 		}
 
-		private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		private void backupWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			// DoWork stores any caught exception in Result instead of letting it escape, so a
 			// non-null Result here always means the copy failed; the dialog still closes and Done
@@ -148,7 +148,7 @@ namespace USHistoryFlashcards
 			OnDone(new BackupRestoreArgs(BackupRestoreArgs.BackupEvent, e.Result == null));
 		}
 
-		private void worker_DoWork(object sender, DoWorkEventArgs e)
+		private void backupWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
 			BackgroundWorker worker;
 			int done = 0;
@@ -156,7 +156,7 @@ namespace USHistoryFlashcards
 			e.Result = null;
 			try
 			{
-				string backupsPath = "Backups";
+				string backupsPath = App.RESTORE_APP_DIRECTORY;
 				Storage.BackupStorage.CreateDirectory(backupsPath);
 				// The backup point folder is named by the current tick count; Restore and Delete
 				// rebuild the same name from the DateTime they are given, so only a value carrying
@@ -194,7 +194,7 @@ namespace USHistoryFlashcards
 			{
 				if(point != null)
 				{
-					string pointPath = Path.Combine("Backups", point.Value.Ticks.ToString());
+					string pointPath = Path.Combine(App.RESTORE_APP_DIRECTORY, point.Value.Ticks.ToString());
 					string historyPath = Path.Combine(pointPath, App.DATA_DIR);
 					long size = CalculateHistorySize(Storage.BackupStorage, pointPath);
 					// Main storage is asked for a total size equal to the backup's contents,
@@ -202,17 +202,17 @@ namespace USHistoryFlashcards
 					if(Storage.MainStorage.RequestTotalSpace(size))
 					{
 						Title = "Restoring...";
-						progressBar1.Minimum = 0;
-						progressBar1.Maximum = Storage.BackupStorage.GetFileNames(historyPath).Count();
-						progressBar1.Value = 0;
+						progressBar.Minimum = 0;
+						progressBar.Maximum = Storage.BackupStorage.GetFileNames(historyPath).Count();
+						progressBar.Value = 0;
 						BackgroundWorker worker = new BackgroundWorker();
 						worker.WorkerReportsProgress = true;
-						worker.DoWork += new DoWorkEventHandler(worker_DoWork2);
-						worker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged2);
-						worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted2);
+						worker.DoWork += new DoWorkEventHandler(restoreWorker_DoWork);
+						worker.ProgressChanged += new ProgressChangedEventHandler(restoreWorker_ProgressChanged);
+						worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(restoreWorker_RunWorkerCompleted);
 						// The point is passed as the worker argument so the background thread
 						// rebuilds the same folder name without touching this dialog's state.
-						worker.RunWorkerAsync((DateTime?)point);
+						worker.RunWorkerAsync(point);
 						result = true;
 					}
 				}
@@ -224,12 +224,12 @@ namespace USHistoryFlashcards
 			return result;
 		}
 
-		private void worker_ProgressChanged2(object sender, ProgressChangedEventArgs e)
+		private void restoreWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
 		{
-			progressBar1.Value++;
+			progressBar.Value++;
 		}
 
-		private void worker_RunWorkerCompleted2(object sender, RunWorkerCompletedEventArgs e)
+		private void restoreWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			if(e.Result != null)
 			{
@@ -239,7 +239,7 @@ namespace USHistoryFlashcards
 			OnDone(new BackupRestoreArgs(BackupRestoreArgs.RestoreEvent, e.Result == null));
 		}
 
-		private void worker_DoWork2(object sender, DoWorkEventArgs e)
+		private void restoreWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
 			BackgroundWorker worker;
 			int done = 0;
@@ -247,8 +247,8 @@ namespace USHistoryFlashcards
 			worker = (BackgroundWorker)sender;
 			try
 			{
-				DateTime? a = (DateTime?)e.Argument;
-				string pointPath = Path.Combine("Backups", a.Value.Ticks.ToString());
+				DateTime? point = (DateTime?)e.Argument;
+				string pointPath = Path.Combine(App.RESTORE_APP_DIRECTORY, point.Value.Ticks.ToString());
 				string mainPath = Path.Combine(pointPath, App.DATA_DIR);
 				// The live library file and data folder are deleted before anything is copied
 				// back, so a failure partway through leaves main storage with only the files
@@ -280,18 +280,18 @@ namespace USHistoryFlashcards
 			{
 				if(point != null)
 				{
-					string pointPath = Path.Combine("Backups", point.Value.Ticks.ToString());
+					string pointPath = Path.Combine(App.RESTORE_APP_DIRECTORY, point.Value.Ticks.ToString());
 					string historyPath = Path.Combine(pointPath, App.DATA_DIR);
 					Title = "Deleting...";
-					progressBar1.Minimum = 0;
-					progressBar1.Maximum = Storage.BackupStorage.GetFileNames(historyPath).Count();
-					progressBar1.Value = 0;
+					progressBar.Minimum = 0;
+					progressBar.Maximum = Storage.BackupStorage.GetFileNames(historyPath).Count();
+					progressBar.Value = 0;
 					BackgroundWorker worker = new BackgroundWorker();
 					worker.WorkerReportsProgress = true;
-					worker.DoWork += new DoWorkEventHandler(worker_DoWork3);
-					worker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged3);
-					worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted3);
-					worker.RunWorkerAsync((DateTime?)point);
+					worker.DoWork += new DoWorkEventHandler(deleteWorker_DoWork);
+					worker.ProgressChanged += new ProgressChangedEventHandler(deleteWorker_ProgressChanged);
+					worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(deleteWorker_RunWorkerCompleted);
+					worker.RunWorkerAsync(point);
 					result = true;
 				}
 			}
@@ -302,12 +302,12 @@ namespace USHistoryFlashcards
 			return result;
 		}
 
-		private void worker_ProgressChanged3(object sender, ProgressChangedEventArgs e)
+		private void deleteWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
 		{
-			progressBar1.Value++;
+			progressBar.Value++;
 		}
 
-		private void worker_RunWorkerCompleted3(object sender, RunWorkerCompletedEventArgs e)
+		private void deleteWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			if(e.Result != null)
 			{
@@ -317,7 +317,7 @@ namespace USHistoryFlashcards
 			OnDone(new BackupRestoreArgs(BackupRestoreArgs.DeleteEvent, e.Result == null));
 		}
 
-		private void worker_DoWork3(object sender, DoWorkEventArgs e)
+		private void deleteWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
 			BackgroundWorker worker;
 			int done = 0;
@@ -325,12 +325,12 @@ namespace USHistoryFlashcards
 			worker = (BackgroundWorker)sender;
 			try
 			{
-				DateTime? a = (DateTime?)e.Argument;
-				string pointPath = Path.Combine("Backups", a.Value.Ticks.ToString());
+				DateTime? point = (DateTime?)e.Argument;
+				string pointPath = Path.Combine(App.RESTORE_APP_DIRECTORY, point.Value.Ticks.ToString());
 				string historyPath = Path.Combine(pointPath, App.DATA_DIR);
 				foreach(string filename in Storage.BackupStorage.GetFileNames(historyPath))
 				{
-					Storage.BackupStorage.DeleteFile(Path.Combine(new string[] {Path.Combine(historyPath, filename)}));
+					Storage.BackupStorage.DeleteFile(Path.Combine(historyPath, filename));
 					worker.ReportProgress(++done);
 				}
 				Storage.BackupStorage.DeleteDirectory(pointPath);
@@ -355,14 +355,14 @@ namespace USHistoryFlashcards
 				if(StorageSystemIsolated.Instance.RequestTotalSpace(size))
 				{
 					Title = "Importing...";
-					progressBar1.Minimum = 0;
-					progressBar1.Maximum = StorageSystemLocal.Instance.GetFileNames(App.DATA_DIR).Count();
-					progressBar1.Value = 0;
+					progressBar.Minimum = 0;
+					progressBar.Maximum = StorageSystemLocal.Instance.GetFileNames(App.DATA_DIR).Count();
+					progressBar.Value = 0;
 					BackgroundWorker worker = new BackgroundWorker();
 					worker.WorkerReportsProgress = true;
-					worker.DoWork += new DoWorkEventHandler(worker_DoWork4);
-					worker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged4);
-					worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted4);
+					worker.DoWork += new DoWorkEventHandler(importWorker_DoWork);
+					worker.ProgressChanged += new ProgressChangedEventHandler(importWorker_ProgressChanged);
+					worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(importWorker_RunWorkerCompleted);
 					worker.RunWorkerAsync();
 					Show();
 					result = true;
@@ -378,12 +378,12 @@ namespace USHistoryFlashcards
 			}
 		}
 
-		private void worker_ProgressChanged4(object sender, ProgressChangedEventArgs e)
+		private void importWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
 		{
-			progressBar1.Value++;
+			progressBar.Value++;
 		}
 
-		private void worker_RunWorkerCompleted4(object sender, RunWorkerCompletedEventArgs e)
+		private void importWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			if(e.Result != null)
 			{
@@ -393,7 +393,7 @@ namespace USHistoryFlashcards
 			OnDone(new BackupRestoreArgs(BackupRestoreArgs.ImportEvent, e.Result == null));
 		}
 
-		private void worker_DoWork4(object sender, DoWorkEventArgs e)
+		private void importWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
 			BackgroundWorker worker;
 			int done = 0;
@@ -434,14 +434,14 @@ namespace USHistoryFlashcards
 				if(StorageSystemLocal.Instance.RequestTotalSpace(size))
 				{
 					Title = "Exporting...";
-					progressBar1.Minimum = 0;
-					progressBar1.Maximum = StorageSystemIsolated.Instance.GetFileNames(App.DATA_DIR).Count();
-					progressBar1.Value = 0;
+					progressBar.Minimum = 0;
+					progressBar.Maximum = StorageSystemIsolated.Instance.GetFileNames(App.DATA_DIR).Count();
+					progressBar.Value = 0;
 					BackgroundWorker worker = new BackgroundWorker();
 					worker.WorkerReportsProgress = true;
-					worker.DoWork += new DoWorkEventHandler(worker_DoWork5);
-					worker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged5);
-					worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted5);
+					worker.DoWork += new DoWorkEventHandler(exportWorker_DoWork);
+					worker.ProgressChanged += new ProgressChangedEventHandler(exportWorker_ProgressChanged);
+					worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(exportWorker_RunWorkerCompleted);
 					worker.RunWorkerAsync();
 					Show();
 				}
@@ -452,12 +452,12 @@ namespace USHistoryFlashcards
 			}
 		}
 
-		private void worker_ProgressChanged5(object sender, ProgressChangedEventArgs e)
+		private void exportWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
 		{
-			progressBar1.Value++;
+			progressBar.Value++;
 		}
 
-		private void worker_RunWorkerCompleted5(object sender, RunWorkerCompletedEventArgs e)
+		private void exportWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			if(e.Result != null)
 			{
@@ -467,7 +467,7 @@ namespace USHistoryFlashcards
 			OnDone(new BackupRestoreArgs(BackupRestoreArgs.ExportEvent, e.Result == null));
 		}
 
-		private void worker_DoWork5(object sender, DoWorkEventArgs e)
+		private void exportWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
 			BackgroundWorker worker;
 			int done = 0;
@@ -509,7 +509,7 @@ namespace USHistoryFlashcards
 			LayoutRoot = (Grid)FindName("LayoutRoot");
 			CancelButton = (Button)FindName("CancelButton");
 			OKButton = (Button)FindName("OKButton");
-			progressBar1 = (ProgressBar)FindName("progressBar1");
+			progressBar = (ProgressBar)FindName("progressBar");
 		}
 
 		#endregion
