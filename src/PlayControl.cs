@@ -172,7 +172,7 @@ namespace USHistoryFlashcards
             // answer grades; a card the new list lacks gives way to its first card.
             int shownCard = curCard >= 0 && curCard < cardIndexList.Count ? cardIndexList[curCard] : -1;
             ResetCollections();
-            updateMissedCountText();
+            UpdateCounts();
             curCard = cardIndexList.IndexOf(shownCard);
             if (curCard < 0)
             {
@@ -202,12 +202,12 @@ namespace USHistoryFlashcards
             DataContext = cards;
 
             this.ResetCollections();
-            updateMissedCountText();
+            UpdateCounts();
             SetCard(0);
             
         }
 
-        private void updateMissedCountText()
+        private void UpdateCounts()
         {
             // PlayMode true means right/wrong mode with string statuses; false means spaced
             // repetition, which works from dates.
@@ -257,15 +257,15 @@ namespace USHistoryFlashcards
         {
             if (Settings.Instance.PlayMode)
             {
-                CreateMissedCollectionMixed(false);
+                CreateCollectionMixed(false);
             }
             else
             {
-                CreateMissedCollectionSpaced(false);
+                CreateCollectionSpaced(false);
             }
         }
 
-        void CreateMissedCollectionMixed(bool shuffle)
+        void CreateCollectionMixed(bool shuffle)
         {
             int index;
             cardIndexList = new List<int>();
@@ -274,55 +274,55 @@ namespace USHistoryFlashcards
 
             if (selection == "All" || selection == "New")
             {
-                IEnumerable<Card> searchResults1 = cards.Where(card => (card.Status == "new"));
-                int[] indices = new int[searchResults1.Count()];
+                IEnumerable<Card> newCards = cards.Where(card => (card.Status == "new"));
+                int[] newIndices = new int[newCards.Count()];
                 index = 0;
 
-                foreach (Card card in searchResults1)
+                foreach (Card card in newCards)
                 {
                     // IndexOf returns the first match, so a card object added twice through
                     // SetCardSets maps both entries to one index.
-                    indices[index++] = cards.IndexOf(card);
+                    newIndices[index++] = cards.IndexOf(card);
                 }
 
                 if (shuffle)
-                    indices = ShuffleValues(indices);
+                    newIndices = ShuffleValues(newIndices);
 
-                cardIndexList.AddRange(indices);
+                cardIndexList.AddRange(newIndices);
             }
 
             if (selection == "All" || selection == "Missed")
             {
-                IEnumerable<Card> searchResults2 = cards.Where(card => (card.Status == "missed"));
-                int[] indices2 = new int[searchResults2.Count()];
+                IEnumerable<Card> missedCards = cards.Where(card => (card.Status == "missed"));
+                int[] missedIndices = new int[missedCards.Count()];
                 index = 0;
 
-                foreach (Card card in searchResults2)
+                foreach (Card card in missedCards)
                 {
-                    indices2[index++] = cards.IndexOf(card);
+                    missedIndices[index++] = cards.IndexOf(card);
                 }
 
                 if (shuffle)
-                    indices2 = ShuffleValues(indices2);
+                    missedIndices = ShuffleValues(missedIndices);
 
-                cardIndexList.AddRange(indices2);
+                cardIndexList.AddRange(missedIndices);
             }
 
             if (selection == "All" || selection == "Correct")
             {
-                IEnumerable<Card> searchResults3 = cards.Where(card => (card.Status == "correct"));
-                int[] indices3 = new int[searchResults3.Count()];
+                IEnumerable<Card> correctCards = cards.Where(card => (card.Status == "correct"));
+                int[] correctIndices = new int[correctCards.Count()];
                 index = 0;
 
-                foreach (Card card in searchResults3)
+                foreach (Card card in correctCards)
                 {
-                    indices3[index++] = cards.IndexOf(card);
+                    correctIndices[index++] = cards.IndexOf(card);
                 }
 
                 if (shuffle)
-                    indices3 = ShuffleValues(indices3);
+                    correctIndices = ShuffleValues(correctIndices);
 
-                cardIndexList.AddRange(indices3);
+                cardIndexList.AddRange(correctIndices);
             }
         }
 
@@ -348,7 +348,7 @@ namespace USHistoryFlashcards
             cardIndexList.AddRange(indices);
         }
 
-        void CreateMissedCollectionSpaced(bool shuffle)
+        void CreateCollectionSpaced(bool shuffle)
         {
             if (IsReviewMissedChecked)
             {
@@ -365,55 +365,55 @@ namespace USHistoryFlashcards
             cardIndexList = new List<int>();
 
             int index = 0;
-            int[] indices;
+            int[] newIndices;
 
-            IEnumerable<Card> searchResults1 = cards.Where(card => (!card.LastViewed.HasValue && !card.NextView.HasValue));
-            indices = new int[searchResults1.Count()];
+            IEnumerable<Card> newCards = cards.Where(card => (!card.LastViewed.HasValue && !card.NextView.HasValue));
+            newIndices = new int[newCards.Count()];
 
-            foreach (Card card in searchResults1)
+            foreach (Card card in newCards)
             {
-                indices[index++] = cards.IndexOf(card);
+                newIndices[index++] = cards.IndexOf(card);
             }
 
             if (shuffle)
-                indices = ShuffleValues(indices);
+                newIndices = ShuffleValues(newIndices);
 
-            cardIndexList.AddRange(indices);
+            cardIndexList.AddRange(newIndices);
 
             DateTime today = DateTime.Now.Date;
             index = 0;
 
-            IEnumerable<Card> searchResults2  = cards.Where(card => ((card.LastViewed.HasValue) && (card.NextView.HasValue)
+            IEnumerable<Card> missedCards  = cards.Where(card => ((card.LastViewed.HasValue) && (card.NextView.HasValue)
                                                     && (card.LastViewed.Value.Date == card.NextView.Value.Date)));
-            int[] indices2  = new int[searchResults2.Count()];
+            int[] missedIndices  = new int[missedCards.Count()];
 
-            foreach (Card card in searchResults2 )
+            foreach (Card card in missedCards )
             {
-                indices2[index++] = cards.IndexOf(card);
+                missedIndices[index++] = cards.IndexOf(card);
             }
 
             if (shuffle)
-                indices2 = ShuffleValues(indices2);
+                missedIndices = ShuffleValues(missedIndices);
 
-            cardIndexList.AddRange(indices2);
+            cardIndexList.AddRange(missedIndices);
 
             index = 0;
 
             // A failed card from an earlier day is left to the missed query above, so each index
             // appears once in cardIndexList.
-            IEnumerable<Card> searchResults3 = cards.Where(card => ((card.LastViewed.HasValue) && (card.LastViewed.Value.Date < today)
+            IEnumerable<Card> dueCards = cards.Where(card => ((card.LastViewed.HasValue) && (card.LastViewed.Value.Date < today)
                                                     && (card.NextView.HasValue) && (card.NextView.Value.Date <= today)
                                                     && (card.LastViewed.Value.Date != card.NextView.Value.Date)));
-            int[] indices3 = new int[searchResults3.Count()];
+            int[] dueIndices = new int[dueCards.Count()];
 
-            foreach (Card card in searchResults3)
+            foreach (Card card in dueCards)
             {
-                indices3[index++] = cards.IndexOf(card);
+                dueIndices[index++] = cards.IndexOf(card);
             }
 
             // Due cards are always shuffled, whatever the shuffle flag. New and missed cards keep
             // deck order unless a shuffle was asked for.
-            cardIndexList.AddRange(ShuffleValues(indices3));
+            cardIndexList.AddRange(ShuffleValues(dueIndices));
         }
 
         void RemoveIndex(int i)
@@ -425,9 +425,9 @@ namespace USHistoryFlashcards
         {
 
             if (Settings.Instance.PlayMode)
-                CreateMissedCollectionMixed(true);
+                CreateCollectionMixed(true);
             else
-                CreateMissedCollectionSpaced(true);
+                CreateCollectionSpaced(true);
 
             SetCard(0);
         }
@@ -444,11 +444,11 @@ namespace USHistoryFlashcards
             // An empty array does nothing.
             for (int i = 0; i < len * 2; ++i)
             {
-                int ind1 = r.Next(0, len);
-                int ind2 = r.Next(0, len);
-                int val1 = arr[ind1];
-                arr[ind1] = arr[ind2];
-                arr[ind2] = val1;
+                int first = r.Next(0, len);
+                int second = r.Next(0, len);
+                int firstValue = arr[first];
+                arr[first] = arr[second];
+                arr[second] = firstValue;
             }
             return arr;
         }
@@ -704,7 +704,7 @@ namespace USHistoryFlashcards
             }
 
             ResetCollections();
-            updateMissedCountText();
+            UpdateCounts();
             SetCard(0);
         }
         private void ResetToNewSpaced()
@@ -727,7 +727,7 @@ namespace USHistoryFlashcards
             }
 
             ResetCollections();
-            updateMissedCountText();
+            UpdateCounts();
             SetCard(0);
         }
 
@@ -753,7 +753,7 @@ namespace USHistoryFlashcards
         private void cbPlaySelection_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ResetCollections();
-            updateMissedCountText();
+            UpdateCounts();
             SetCard(0);
 
             FlipButton.Focus();
@@ -791,9 +791,9 @@ namespace USHistoryFlashcards
                 curCard--;
             }
 
-            updateMissedCountText();
+            UpdateCounts();
 
-            // totalNewCards has just been refreshed by updateMissedCountText, so this sees the
+            // totalNewCards has just been refreshed by UpdateCounts, so this sees the
             // count after this answer. Selecting "Missed" raises SelectionChanged, which rebuilds
             // the list and shows card 0.
             if (selection == "New" && totalNewCards == 0)
@@ -851,7 +851,7 @@ namespace USHistoryFlashcards
                 curCard--;
             }
 
-            updateMissedCountText();
+            UpdateCounts();
 
             if (selection == "New" && totalNewCards == 0)
             {
@@ -959,7 +959,7 @@ namespace USHistoryFlashcards
             {
                 ReviewMissedCheckBox.IsChecked = false;
                 ResetCollections();
-                updateMissedCountText();
+                UpdateCounts();
                 curCard = 0;
 
                 if (cardTimer != null)
@@ -1002,7 +1002,7 @@ namespace USHistoryFlashcards
             {
                 ReviewMissedCheckBox.IsChecked = false;
                 ResetCollections();
-                updateMissedCountText();
+                UpdateCounts();
                 curCard = 0;
 
                 if (cardTimer != null)
@@ -1111,9 +1111,9 @@ namespace USHistoryFlashcards
         {
             // Rounds the interval up to whole days. Example: grade 4 with EF 2.5 gives exactly 10,
             // while EF 2.6 gives 10.4, which becomes 11.
-            double ret = (double)grade * EF;
+            double ret = grade * EF;
 
-            if (ret % (double)1 != 0)
+            if (ret % 1 != 0)
             {
                 return ((int)ret + 1);
             }
@@ -1130,19 +1130,18 @@ namespace USHistoryFlashcards
         private void ReviewMissedCheckBox_Click(object sender, RoutedEventArgs e)
         {
             ResetCollections();
-            updateMissedCountText();
+            UpdateCounts();
 
             SetCard(0);
 
             FlipButton.Focus();
         }
 
-        bool isFront = false;
+        bool firstSideVisible = false;
 
-        bool backsFirst
+        bool frontsFirst
         {
-            // Despite the name, this is true when "Backs first" is unchecked. IsFrontShown relies
-            // on that inverted meaning.
+            // True when "Backs first" is unchecked.
             get { return !BacksFirstCheckBox.IsChecked.GetValueOrDefault(); }
         }
 
@@ -1150,11 +1149,11 @@ namespace USHistoryFlashcards
         {
             get
             {
-                return isFront;
+                return firstSideVisible;
             }
             set
             {
-                isFront = value;
+                firstSideVisible = value;
             }
         }
 
@@ -1167,9 +1166,9 @@ namespace USHistoryFlashcards
             get
             {
                 if (isFirstSideVisible)
-                    return backsFirst;
+                    return frontsFirst;
 
-                return !backsFirst;
+                return !frontsFirst;
             }
         }
 
