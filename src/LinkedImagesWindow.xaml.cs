@@ -28,15 +28,15 @@ namespace USHistoryFlashcards
         XElement currentLinkedImagesAsset;
         int numLinkedImagesLoaded, numLinkedImagesToLoad, numLinkedImagesFailedToLoad;
         long linkedImagesSizeInBytes;
-        bool hasFreeSpaceBeenRequested;
-        bool isImageDownloadComplete;
+        bool isFreeSpaceGranted;
+        bool isImageDownloading;
         bool isWorkerBusy;
 
         BackgroundWorker linkedImageRemover;
         List<XElement> loadedLinkedImageAssets;
         XElement currentLoadedImageAsset;
         int numLinkedImagesLoadedAtStart, numLinkedImagesUnloaded;
-        bool isUnloadCancelRequested;
+        bool isRemovalReportPending;
 
         public LinkedImagesWindow()
         {
@@ -50,8 +50,8 @@ namespace USHistoryFlashcards
             linkedImageRemover = new BackgroundWorker();
             imageDownloadManager = new WebClient();
 
-            BackgroundWorker_LinkedImageLoading();
-            BackgroundWorker_LinkedImageUnloading();
+            SetUpLinkedImageLoader();
+            SetUpLinkedImageRemover();
 
             // Closing the dialog requests cancellation of any download or worker still running.
             this.Closing += new EventHandler<CancelEventArgs>(LinkedImagesWindow_CancelLoading);
@@ -87,7 +87,7 @@ namespace USHistoryFlashcards
             linkedImageLoader.RunWorkerAsync();
         }
 
-        void BackgroundWorker_LinkedImageLoading()
+        void SetUpLinkedImageLoader()
         {
             ResetLoadingState();
 
@@ -106,17 +106,17 @@ namespace USHistoryFlashcards
             linkedImagesSizeInBytes = 0;
             // Starts as true so that the loop only stops after an actual refusal from
             // RequestFreeSpace.
-            hasFreeSpaceBeenRequested = true;
-            isImageDownloadComplete = false;
+            isFreeSpaceGranted = true;
+            isImageDownloading = false;
             isWorkerBusy = false;
 
             currentLinkedImagesAsset = null;
 
             linkedImageAssets.Clear();
             LoaderStatus.Visibility = Visibility.Visible;
-            LoaderProgressBar1.Value = 0;
-            LoaderProgressBar2.Value = 0;
-            LoaderProgressBar2.IsIndeterminate = false;
+            LoaderTotalProgressBar.Value = 0;
+            LoaderImageProgressBar.Value = 0;
+            LoaderImageProgressBar.IsIndeterminate = false;
             ProgressMessage.Text = Language.instance.DownloadingImages;
             UnloaderStatus.Visibility = Visibility.Collapsed;
         }
@@ -124,14 +124,14 @@ namespace USHistoryFlashcards
         /// <summary>
         /// Blocks the worker until the UI-thread ProgressChanged handler has processed this status
         /// and cleared isWorkerBusy. The worker therefore never moves on before the UI thread has
-        /// acted on the status, and REQUEST_SPACE sets hasFreeSpaceBeenRequested before the worker
+        /// acted on the status, and REQUEST_SPACE sets isFreeSpaceGranted before the worker
         /// reads it.
         /// </summary>
-        void BackgroundWorker_ReportStatus(Status p)
+        void BackgroundWorker_ReportStatus(Status status)
         {
             isWorkerBusy = true;
 
-            linkedImageLoader.ReportProgress(0, p);
+            linkedImageLoader.ReportProgress(0, status);
 
             while (isWorkerBusy)
             {
@@ -145,24 +145,24 @@ namespace USHistoryFlashcards
         /// </summary>
         void BackgroundWorker_ReportImageDownloadProgress(object sender, ProgressChangedEventArgs e)
         {
-            Status? s = e.UserState as Status?;
+            Status? status = e.UserState as Status?;
 
-            if (s != null)
+            if (status != null)
             {
-                switch (s.Value)
+                switch (status.Value)
                 {
                     case Status.IMAGE_LOADED:
                         numLinkedImagesLoaded++;
                         // Integer percentage of images started so far. For example, 3 of 4 gives
                         // 75.
-                        LoaderProgressBar1.Value = 100 * numLinkedImagesLoaded / numLinkedImagesToLoad;
-                        LoaderProgressBar2.Value = 0;
-                        LoaderProgressBar2.IsIndeterminate = true;
+                        LoaderTotalProgressBar.Value = 100 * numLinkedImagesLoaded / numLinkedImagesToLoad;
+                        LoaderImageProgressBar.Value = 0;
+                        LoaderImageProgressBar.IsIndeterminate = true;
                         LoaderStatusText.Text = Language.instance.ImageDownloadingNumberOutOfNumPartString + numLinkedImagesLoaded + Language.instance.ImageDownloadingOutOfPartString + numLinkedImagesToLoad + Language.instance.ImageDownloadingNumberOutOfNumCompletedPartString;
                         break;
                     case Status.DOWNLOAD_PROGRESS:
-                        LoaderProgressBar2.Value = e.ProgressPercentage;
-                        LoaderProgressBar2.IsIndeterminate = false;
+                        LoaderImageProgressBar.Value = e.ProgressPercentage;
+                        LoaderImageProgressBar.IsIndeterminate = false;
                         // Posted by the web client, not by BackgroundWorker_ReportStatus, so a
                         // queued report must not release a worker waiting on another status.
                         return;
@@ -172,7 +172,7 @@ namespace USHistoryFlashcards
                     case Status.REQUEST_SPACE:
                         // The result decides whether the current image is written and whether the
                         // loop continues. A refusal stops the remaining downloads.
-                        hasFreeSpaceBeenRequested = storage.RequestFreeSpace(linkedImagesSizeInBytes);
+                        isFreeSpaceGranted = storage.RequestFreeSpace(linkedImagesSizeInBytes);
                         break;
                 }
             }
@@ -192,7 +192,7 @@ namespace USHistoryFlashcards
             // here.
             e.Result = null;
 
-            BackgroundWorker b = sender as BackgroundWorker;
+            BackgroundWorker worker = sender as BackgroundWorker;
 
             try
             {
@@ -214,13 +214,13 @@ namespace USHistoryFlashcards
 
                         // True means a download is in flight. The completed handler sets it back
                         // to false, and that releases the wait below.
-                        isImageDownloadComplete = true;
+                        isImageDownloading = true;
 
                         // HTML-decoded because the URL attribute value may hold entity-encoded
                         // characters.
                         imageDownloadManager.OpenReadAsync(new Uri(urlValue, UriKind.RelativeOrAbsolute));
 
-                        while (isImageDownloadComplete)
+                        while (isImageDownloading)
                         {
                             Thread.Sleep(1);
                         }
@@ -228,7 +228,7 @@ namespace USHistoryFlashcards
 
                     // Cancellation is checked only between images. A download already in flight
                     // runs to completion first.
-                    if (b.CancellationPending)
+                    if (worker.CancellationPending)
                     {
                         e.Cancel = true;
                         return;
@@ -236,7 +236,7 @@ namespace USHistoryFlashcards
 
                     // Stops the whole run once the user has refused more space. Later images would
                     // need space too.
-                    if (!hasFreeSpaceBeenRequested)
+                    if (!isFreeSpaceGranted)
                         return;
                 }
             }
@@ -255,11 +255,11 @@ namespace USHistoryFlashcards
 
         void ImageDownloadManager_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
-            WebClient w = sender as WebClient;
+            WebClient client = sender as WebClient;
             // Removes both handlers so the next image can add them again without running them
             // twice.
-            w.OpenReadCompleted -= new OpenReadCompletedEventHandler(ImageDownloadManager_OpenReadCompleted);
-            w.DownloadProgressChanged -= new DownloadProgressChangedEventHandler(ImageDownloadManager_OpenReadProgressChanged);
+            client.OpenReadCompleted -= new OpenReadCompletedEventHandler(ImageDownloadManager_OpenReadCompleted);
+            client.DownloadProgressChanged -= new DownloadProgressChangedEventHandler(ImageDownloadManager_OpenReadProgressChanged);
 
             if (e.Error == null)
             {
@@ -279,7 +279,7 @@ namespace USHistoryFlashcards
 
                         BackgroundWorker_ReportStatus(Status.REQUEST_SPACE);
 
-                        if (hasFreeSpaceBeenRequested)
+                        if (isFreeSpaceGranted)
                         {
                             using (Stream outStream = storage.OpenFileForWriting(filepath))
                             {
@@ -313,14 +313,14 @@ namespace USHistoryFlashcards
 
             // Must run on every path, including failures. Otherwise the worker keeps waiting for
             // this download.
-            isImageDownloadComplete = false;
+            isImageDownloading = false;
         }
 
         void FinishLoading(object sender, RunWorkerCompletedEventArgs e)
         {
-            LoaderProgressBar2.IsIndeterminate = false;
-            LoaderProgressBar1.Value = 100;
-            LoaderProgressBar2.Value = 100;
+            LoaderImageProgressBar.IsIndeterminate = false;
+            LoaderTotalProgressBar.Value = 100;
+            LoaderImageProgressBar.Value = 100;
             // The failure count covers download errors, refused space and write errors.
             if (numLinkedImagesFailedToLoad > 0)
             {
@@ -350,7 +350,7 @@ namespace USHistoryFlashcards
             OKButton.IsEnabled = true;
         }
 
-        void BackgroundWorker_LinkedImageUnloading()
+        void SetUpLinkedImageRemover()
         {
             ResetUnloadingState();
 
@@ -364,7 +364,7 @@ namespace USHistoryFlashcards
         void ResetUnloadingState()
         {
             numLinkedImagesLoadedAtStart = 0;
-            isUnloadCancelRequested = false;
+            isRemovalReportPending = false;
             numLinkedImagesUnloaded = 0;
 
             currentLoadedImageAsset = null;
@@ -384,7 +384,7 @@ namespace USHistoryFlashcards
             UnloaderProgressBar.Value = 100 * numLinkedImagesUnloaded / numLinkedImagesLoadedAtStart;
 
             // Releases the worker waiting in BackgroundWorker_LinkedImageRemoving.
-            isUnloadCancelRequested = false;
+            isRemovalReportPending = false;
         }
 
         void FinishUnloading(object sender, RunWorkerCompletedEventArgs e)
@@ -413,7 +413,7 @@ namespace USHistoryFlashcards
 
             try
             {
-                BackgroundWorker b = sender as BackgroundWorker;
+                BackgroundWorker worker = sender as BackgroundWorker;
 
                 foreach (XElement imageAsset in loadedLinkedImageAssets)
                 {
@@ -421,10 +421,10 @@ namespace USHistoryFlashcards
                     numLinkedImagesUnloaded++;
                     // Same handshake as loading. The worker waits until the UI thread has updated
                     // the progress display for this image.
-                    isUnloadCancelRequested = true;
-                    b.ReportProgress(0);
+                    isRemovalReportPending = true;
+                    worker.ReportProgress(0);
 
-                    while (isUnloadCancelRequested)
+                    while (isRemovalReportPending)
                     {
                         Thread.Sleep(1);
                     }
@@ -446,7 +446,7 @@ namespace USHistoryFlashcards
 
                     // Cancellation takes effect only after the current image has been fully
                     // removed.
-                    if (b.CancellationPending)
+                    if (worker.CancellationPending)
                     {
                         e.Cancel = true;
                         return;
