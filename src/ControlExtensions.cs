@@ -13,7 +13,7 @@ namespace USHistoryFlashcards
         /// Returns the nearest ItemsControl above the element in the visual tree, such as the list
         /// box of a list box item, or null when there is none
         /// </summary>
-        public static ItemsControl FindItemsConrolParent(this FrameworkElement element)
+        public static ItemsControl FindItemsControlParent(this FrameworkElement element)
         {
             DependencyObject parent = VisualTreeHelper.GetParent(element);
             while (parent != null && !(parent is ItemsControl))

@@ -452,7 +452,7 @@ namespace USHistoryFlashcards
         {
             if (e.Options.Status == DragStatus.DragComplete)
             {
-                ItemsControl itemsControl = ControlExtensions.FindItemsConrolParent(e.Options.Source);
+                ItemsControl itemsControl = ControlExtensions.FindItemsControlParent(e.Options.Source);
                 IList itemsSource = itemsControl.ItemsSource as IList;
                 DragDropOperation operation = e.Options.Payload as DragDropOperation;
                 // The item is removed from the source list only after the drop completes, so a
@@ -479,7 +479,7 @@ namespace USHistoryFlashcards
 
             if (e.Options.Status == DragStatus.DropDestinationQuery && destination is ListBoxItem && operation != null)
             {
-                ControlExtensions.FindItemsConrolParent(destination);
+                ControlExtensions.FindItemsControlParent(destination);
 
                 // Dropping an item onto itself is allowed but no position is computed.
                 if (e.Options.Source == e.Options.Destination)
@@ -530,7 +530,7 @@ namespace USHistoryFlashcards
 
             if (e.Options.Status == DragStatus.DropPossible && destination is ListBoxItem)
             {
-                ListBox listBox = ControlExtensions.FindItemsConrolParent(destination) as ListBox;
+                ListBox listBox = ControlExtensions.FindItemsControlParent(destination) as ListBox;
                 VisualStateManager.GoToState(listBox, "DropOnItem", false);
 
                 FrameworkElement dropCue = (VisualTreeHelper.GetChild(listBox, 0) as FrameworkElement).FindName("DropCue") as FrameworkElement;
@@ -573,7 +573,7 @@ namespace USHistoryFlashcards
                 ListBox listBox = destination as ListBox;
                 if (listBox == null)
                 {
-                    listBox = ControlExtensions.FindItemsConrolParent(e.Options.Destination) as ListBox;
+                    listBox = ControlExtensions.FindItemsControlParent(e.Options.Destination) as ListBox;
                 }
 
                 VisualStateManager.GoToState(listBox, "DropNone", false);
@@ -581,7 +581,7 @@ namespace USHistoryFlashcards
 
             if (e.Options.Status == DragStatus.DropComplete && destination is ListBoxItem)
             {
-                ListBox listBox = ControlExtensions.FindItemsConrolParent(e.Options.Destination) as ListBox;
+                ListBox listBox = ControlExtensions.FindItemsControlParent(e.Options.Destination) as ListBox;
                 IList itemsSource = listBox.ItemsSource as IList;
                 int index = itemsSource.IndexOf(e.Options.Destination.DataContext);
                 DragDropOperation operation = e.Options.Payload as DragDropOperation;
