@@ -18,11 +18,9 @@ namespace USHistoryFlashcards
         /// </summary>
         void Designer_FilesDropped(CardFaceDesigner designer, DragEventArgs e)
         {
-            IDataObject data;
             FileInfo[] files;
-            data = e.Data;
             // File drops come as FileInfo entries; files of other types are ignored.
-            files = (FileInfo[])data.GetData(DataFormats.FileDrop);
+            files = (FileInfo[])e.Data.GetData(DataFormats.FileDrop);
             foreach (FileInfo file in files)
             {
                 if (IsImageFile(file.Extension))
@@ -47,19 +45,19 @@ namespace USHistoryFlashcards
         /// Takes an extension including its dot, as FileInfo.Extension returns, and compares it
         /// case-insensitively.
         /// </summary>
-        bool IsMediaFile(string filename)
+        bool IsMediaFile(string extension)
         {
-            return filename.Equals(".mp3", StringComparison.InvariantCultureIgnoreCase) ||
-                filename.Equals(".mp4", StringComparison.InvariantCultureIgnoreCase) ||
-                filename.Equals(".wmv", StringComparison.InvariantCultureIgnoreCase);
+            return extension.Equals(".mp3", StringComparison.InvariantCultureIgnoreCase) ||
+                extension.Equals(".mp4", StringComparison.InvariantCultureIgnoreCase) ||
+                extension.Equals(".wmv", StringComparison.InvariantCultureIgnoreCase);
 
         }
 
-        bool IsImageFile(string filename)
+        bool IsImageFile(string extension)
         {
-            return filename.Equals(".png", StringComparison.InvariantCultureIgnoreCase) ||
-                filename.Equals(".gif", StringComparison.InvariantCultureIgnoreCase) ||
-                filename.Equals(".jpg", StringComparison.InvariantCultureIgnoreCase);
+            return extension.Equals(".png", StringComparison.InvariantCultureIgnoreCase) ||
+                extension.Equals(".gif", StringComparison.InvariantCultureIgnoreCase) ||
+                extension.Equals(".jpg", StringComparison.InvariantCultureIgnoreCase);
         }
 
         void UpdateFrontThumbnail(ImageSource image)
@@ -207,7 +205,7 @@ namespace USHistoryFlashcards
         /// <summary>
         /// Adds an element to the currently selected designer (or to a different one) then selects it.
         /// </summary>
-        void AddToDesignerAndSelect(FrameworkElement u, CardFaceDesigner designer = null)
+        void AddToDesignerAndSelect(FrameworkElement element, CardFaceDesigner designer = null)
         {
             // Without a designer argument the currently selected face is used; at least one face
             // must have been clicked first.
@@ -216,8 +214,8 @@ namespace USHistoryFlashcards
                 designer = selectedDesigner;
             }
 
-            designer.Add(u);
-            designer.SelectedElement = u;
+            designer.Add(element);
+            designer.SelectedElement = element;
 
             // Mark the selected card as changed so that it is saved later.
             ThumbnailList.SelectedCard.IsDirty = true;
@@ -278,11 +276,11 @@ namespace USHistoryFlashcards
         {
             string fileName = System.Guid.NewGuid().ToString();
             // The player is built before import but only added if the file was stored.
-            var m = new MediaPlayer(fileName) { Width = 256, Height = 192 };
+            var player = new MediaPlayer(fileName) { Width = 256, Height = 192 };
 
             if (Storage.ImportFile(s, fileName))
             {
-                AddToDesignerAndSelect(m, designer);
+                AddToDesignerAndSelect(player, designer);
             }
         }
 
@@ -310,12 +308,12 @@ namespace USHistoryFlashcards
             pw.Title = "Enter audio or video URL:";
             pw.Question = "Please enter the URL of the hosted media object.";
 
-            pw.Closed += (b, c) =>
+            pw.Closed += (sender, args) =>
             {
-                string url = (b as PromptWindow).Answer;
+                string url = (sender as PromptWindow).Answer;
                 Uri uri;
                 // Blank, malformed or cancelled prompts add nothing.
-                if ((b as PromptWindow).DialogResult == true && !string.IsNullOrWhiteSpace(url)
+                if ((sender as PromptWindow).DialogResult == true && !string.IsNullOrWhiteSpace(url)
                     && Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out uri))
                 {
                     // A relative or absolute URL is accepted as typed; MediaPlayer reports one
@@ -350,10 +348,10 @@ namespace USHistoryFlashcards
             PromptWindow pw = new PromptWindow();
             pw.Title = "Enter image URL:";
             pw.Question = "Please enter the URL of the hosted image.";
-            pw.Closed += (b, c) =>
+            pw.Closed += (sender, args) =>
             {
-                string url = (b as PromptWindow).Answer;
-                if ((b as PromptWindow).DialogResult == true && !string.IsNullOrWhiteSpace(url))
+                string url = (sender as PromptWindow).Answer;
+                if ((sender as PromptWindow).DialogResult == true && !string.IsNullOrWhiteSpace(url))
                 {
                     ImportImageAsset(url);
                 }
@@ -391,10 +389,10 @@ namespace USHistoryFlashcards
         /// <summary>
         /// Returns null when the dialog is cancelled; otherwise the caller owns the open stream.
         /// </summary>
-        public static System.IO.FileStream BrowseForFile(string extension)
+        public static System.IO.FileStream BrowseForFile(string filter)
         {
             OpenFileDialog ofd = new OpenFileDialog();
-            ofd.Filter = extension;
+            ofd.Filter = filter;
             ofd.Multiselect = false;
             if (ofd.ShowDialog() == true)
             {
