@@ -398,21 +398,20 @@ namespace USHistoryFlashcards
 
 			using (StreamReader sr = new StreamReader(stream))
 			{
-				string s = String.Empty;
-				s = sr.ReadLine() ?? String.Empty;
+				string line = sr.ReadLine() ?? String.Empty;
 
 				while (true)
 				{
 					// Skip any lines until get to -- Front
-					if (!s.StartsWith("-- Front"))
+					if (!line.StartsWith("-- Front"))
 					{
-						s = sr.ReadLine();
+						line = sr.ReadLine();
 					}
 					else
 					{
 						// Drops the "-- Front" marker and any following spaces, so "-- Front
 						// Boston Tea Party" becomes "Boston Tea Party".
-						s = s.Remove(0, "-- Front".Length).TrimStart(new char[] { ' ' });
+						line = line.Remove(0, "-- Front".Length).TrimStart(new char[] { ' ' });
 
 						// Each imported card holds two TEXT assets in order: assetFront first, then
 						// assetBack, each filling the whole canvas.
@@ -424,7 +423,7 @@ namespace USHistoryFlashcards
 						RichTextBox pasteArea = new RichTextBox() { BorderThickness = new Thickness(0), Background = new SolidColorBrush(Colors.Transparent) };
 
 						Run frontRun = new Run();
-						frontRun.Text = s;
+						frontRun.Text = line;
 
 						Paragraph frontParagraph = new Paragraph();
 						frontParagraph.Inlines.Add(frontRun);
@@ -442,21 +441,21 @@ namespace USHistoryFlashcards
 						// Back text is every line up to the next card
 						pasteArea = new RichTextBox() { BorderThickness = new Thickness(0), Background = new SolidColorBrush(Colors.Transparent) };
 
-						s = sr.ReadLine();
+						line = sr.ReadLine();
 						// Back text runs until the next "-- Front" line or the end of the file.
 						// Each line becomes its own paragraph, so a three-line back gives three
 						// paragraphs.
-						while (s != null && !s.StartsWith("-- Front"))
+						while (line != null && !line.StartsWith("-- Front"))
 						{
-							if (s.StartsWith("-- Back"))
+							if (line.StartsWith("-- Back"))
 							{
 								// A "-- Back" marker is dropped the same way as the front one;
 								// the rest of its line is the first paragraph of the back text.
-								s = s.Remove(0, "-- Back".Length).TrimStart(new char[] { ' ' });
+								line = line.Remove(0, "-- Back".Length).TrimStart(new char[] { ' ' });
 							}
 
 							Run backRun = new Run();
-							backRun.Text = s;
+							backRun.Text = line;
 
 							Paragraph backParagraph = new Paragraph();
 							backParagraph.Inlines.Add(backRun);
@@ -468,11 +467,11 @@ namespace USHistoryFlashcards
 							{
 								// If a read fails, the empty string is taken as the next line and
 								// is added as a blank paragraph.
-								s = sr.ReadLine();
+								line = sr.ReadLine();
 							}
 							catch
 							{
-								s = string.Empty;
+								line = string.Empty;
 							}
 						}
 
@@ -522,11 +521,11 @@ namespace USHistoryFlashcards
 		}
 
 		/// <summary>
-		/// Import from zip file
+		/// Import the library exported to the Documents folder
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void ImportFromZip_Click(object sender, RoutedEventArgs e)
+		private void ImportLibrary_Click(object sender, RoutedEventArgs e)
 		{
 			// Storage is unloaded before the restore starts. It is reloaded when the restore is
 			// done, whether it succeeded, failed or never started.
@@ -555,11 +554,11 @@ namespace USHistoryFlashcards
 		}
 
 		/// <summary>
-		/// Export all storage to a zip file
+		/// Export the library to the Documents folder
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void ExportToZip_Click(object sender, RoutedEventArgs e)
+		private void ExportLibrary_Click(object sender, RoutedEventArgs e)
 		{
 			BackupRestore backupRestore = new BackupRestore();
 			backupRestore.ExportIsolatedStorage();
