@@ -108,17 +108,17 @@ namespace USHistoryFlashcards
                     // The stream is rewound after writing so encryption reads the whole document
                     // from its start.
                     memStrm.Seek(0, SeekOrigin.Begin);
-                    using (var memStrm2 = new MemoryStream())
+                    using (var encryptedStrm = new MemoryStream())
                     {
                         // Store in storage
-                        EncryptionUtility.Encrypt(memStrm, DataPassPhrase, memStrm2);
+                        EncryptionUtility.Encrypt(memStrm, DataPassPhrase, encryptedStrm);
                         // If the storage quota request is refused, nothing is written and no
                         // message is shown.
-                        if (MainStorage.RequestFreeSpace(memStrm2.Length))
+                        if (MainStorage.RequestFreeSpace(encryptedStrm.Length))
                         {
                             using (Stream strm = MainStorage.OpenFileForWriting(App.DATA_FILENAME))
                             {
-                                StorageSystem.CopyStreams(memStrm2, strm);
+                                StorageSystem.CopyStreams(encryptedStrm, strm);
                             }
                             // The dirty flag is cleared only once the file is written, so a failed
                             // save or refused space leaves the changes to be saved again.
@@ -174,8 +174,8 @@ namespace USHistoryFlashcards
                         {
                             foreach (XElement xElemAsset in xElemCard.Descendants())
                             {
-                                string type = xElemAsset.Attribute("type").Value;
-                                if (type == "TEXT")
+                                string type = xElemAsset.Attribute(CardAsset.TYPE_NAME).Value;
+                                if (type == CardAsset.TEXT_TYPE_NAME)
                                 {
                                     assets.Add(xElemAsset);
                                 }
@@ -201,8 +201,8 @@ namespace USHistoryFlashcards
                         {
                             foreach (XElement xElemAsset in xElemCard.Descendants())
                             {
-                                string type = xElemAsset.Attribute("type").Value;
-                                if (type == "IMAGE")
+                                string type = xElemAsset.Attribute(CardAsset.TYPE_NAME).Value;
+                                if (type == CardAsset.IMAGE_TYPE_NAME)
                                 {
                                     XAttribute url = xElemAsset.Attribute("imageUrl");
                                     if (url != null)
@@ -235,7 +235,7 @@ namespace USHistoryFlashcards
                         {
                             foreach (XElement xElemAsset in xElemCard.Descendants())
                             {
-                                string type = xElemAsset.Attribute("type").Value;
+                                string type = xElemAsset.Attribute(CardAsset.TYPE_NAME).Value;
                                 if (type == CardAsset.IMAGE_TYPE_NAME)
                                 {
                                     XAttribute url = xElemAsset.Attribute("imageUrl");
@@ -275,8 +275,8 @@ namespace USHistoryFlashcards
                         {
                             foreach (XElement xElemAsset in xElemCard.Descendants())
                             {
-                                string type = xElemAsset.Attribute("type").Value;
-                                if (type == "IMAGE")
+                                string type = xElemAsset.Attribute(CardAsset.TYPE_NAME).Value;
+                                if (type == CardAsset.IMAGE_TYPE_NAME)
                                 {
                                     XAttribute url = xElemAsset.Attribute("imageUrl");
                                     if (url != null)
@@ -313,9 +313,9 @@ namespace USHistoryFlashcards
                 long requiredSize = 0;
 
                 // Get required size
-                using (TextReader reader1 = new StreamReader(Application.GetResourceStream(new Uri("_Desktop/data/DirIndex.txt", UriKind.Relative)).Stream))
+                using (TextReader indexReader = new StreamReader(Application.GetResourceStream(new Uri("_Desktop/data/DirIndex.txt", UriKind.Relative)).Stream))
                 {
-                    string fileName = reader1.ReadLine();
+                    string fileName = indexReader.ReadLine();
 
                     // The index is read until the first empty line or the end of the file, so a
                     // blank line ends the list early.
@@ -337,7 +337,7 @@ namespace USHistoryFlashcards
                             requiredSize += bReader.BaseStream.Length;
                         }
 
-                        fileName = reader1.ReadLine();
+                        fileName = indexReader.ReadLine();
                     }
                 }
 
@@ -345,9 +345,9 @@ namespace USHistoryFlashcards
                 {
                     // The second pass reads the same index again and writes each resource to
                     // storage under its index path.
-                    using (TextReader reader1 = new StreamReader(Application.GetResourceStream(new Uri("_Desktop/data/DirIndex.txt", UriKind.Relative)).Stream))
+                    using (TextReader indexReader = new StreamReader(Application.GetResourceStream(new Uri("_Desktop/data/DirIndex.txt", UriKind.Relative)).Stream))
                     {
-                        string fileName = reader1.ReadLine();
+                        string fileName = indexReader.ReadLine();
 
                         while (!String.IsNullOrEmpty(fileName))
                         {
@@ -371,7 +371,7 @@ namespace USHistoryFlashcards
                                 }
                             }
 
-                            fileName = reader1.ReadLine();
+                            fileName = indexReader.ReadLine();
                         }
                     }
                 }
@@ -729,8 +729,8 @@ namespace USHistoryFlashcards
                 // A missing postEncoded attribute marks older plain-text data. Only then are the
                 // lines split into paragraphs and the thumbnail height measured. SaveTextAsset
                 // always writes postEncoded, so a re-saved card loads through the Xaml branch.
-                XAttribute xAttr1 = xElemAsset.Attribute(CardAsset.POSTENCODED_NAME);
-                if (xAttr1 == null)
+                XAttribute postEncodedAttr = xElemAsset.Attribute(CardAsset.POSTENCODED_NAME);
+                if (postEncodedAttr == null)
                 {
                     string[] lines = ProcessPreEncodedTextData(data);
                     RichTextBoxFromLines(elem, lines);
@@ -767,7 +767,7 @@ namespace USHistoryFlashcards
             App.Instance.MainContent.ThumbnailStagingArea.Children.Remove(elem);
         }
 
-        static private void RichTextBoxFromLines(RichTextBox RET, string[] lines)
+        static private void RichTextBoxFromLines(RichTextBox richTextBox, string[] lines)
         {
             int ix = 0;
 
@@ -779,7 +779,7 @@ namespace USHistoryFlashcards
                 run.Text = text;
                 Paragraph para = new Paragraph();
                 para.Inlines.Add(run);
-                RET.Blocks.Add(para);
+                richTextBox.Blocks.Add(para);
 
                 ++ix;
             }
@@ -862,7 +862,7 @@ namespace USHistoryFlashcards
 
         static private void SaveVideoAsset(XElement xElemAsset, FrameworkElement elem)
         {
-            xElemAsset.SetAttributeValue("type", CardAsset.VIDEO_TYPE_NAME);
+            xElemAsset.SetAttributeValue(CardAsset.TYPE_NAME, CardAsset.VIDEO_TYPE_NAME);
 
             MediaPlayer mp = elem as MediaPlayer;
 
