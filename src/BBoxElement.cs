@@ -79,22 +79,22 @@ namespace USHistoryFlashcards
             }
         }
 
-        void OnRectangleReleased(object b, MouseButtonEventArgs c)
+        void OnRectangleReleased(object sender, MouseButtonEventArgs e)
         {
             mLastDragPoint = null;
 
-            Rectangle thumb = b as Rectangle;
+            Rectangle thumb = sender as Rectangle;
             thumb.ReleaseMouseCapture();
         }
 
-        void OnRectanglePressed(object b, MouseButtonEventArgs c)
+        void OnRectanglePressed(object sender, MouseButtonEventArgs e)
         {
             // Marked handled so parents do not start their own drag or selection on the same
             // press.
-            mLastDragPoint = c.GetPosition(null);
-            c.Handled = true;
+            mLastDragPoint = e.GetPosition(null);
+            e.Handled = true;
 
-            Rectangle thumb = b as Rectangle;
+            Rectangle thumb = sender as Rectangle;
             thumb.CaptureMouse();
         }
 
@@ -149,20 +149,20 @@ namespace USHistoryFlashcards
             }
         }
 
-        void OnControlPointPressed(object b, MouseButtonEventArgs c)
+        void OnControlPointPressed(object sender, MouseButtonEventArgs e)
         {
-            mDragStartPoint = c.GetPosition(null);
-            Rectangle bBoxThumb = b as Rectangle;
+            mDragStartPoint = e.GetPosition(null);
+            Rectangle bBoxThumb = sender as Rectangle;
             // Capture keeps move events coming when the pointer leaves the 9-pixel handle
             // mid-drag.
             bBoxThumb.CaptureMouse();
-            c.Handled = true;
+            e.Handled = true;
         }
 
-        void OnControlPointReleased(object b, MouseButtonEventArgs c)
+        void OnControlPointReleased(object sender, MouseButtonEventArgs e)
         {
             mDragStartPoint = null;
-            Rectangle thumb = b as Rectangle;
+            Rectangle thumb = sender as Rectangle;
             thumb.ReleaseMouseCapture();
         }
 
@@ -232,7 +232,7 @@ namespace USHistoryFlashcards
 
                 // The anchor moves every time, so each event carries only the change since the
                 // previous move.
-                mDragStartPoint = new Point?(pointerPosition);
+                mDragStartPoint = pointerPosition;
             }
         }
     }

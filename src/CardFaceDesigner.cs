@@ -74,24 +74,24 @@ namespace USHistoryFlashcards
                 })
             );
 
-        void SelectedElement_Changed(FrameworkElement flet, FrameworkElement fnew)
+        void SelectedElement_Changed(FrameworkElement oldElement, FrameworkElement newElement)
         {
             if (SelectedElementChanged != null)
             {
-                SelectedElementChanged(fnew);
+                SelectedElementChanged(newElement);
             }
 
             // The content handler is kept only on the selected RichTextBox: moved off the old
             // selection and onto the new one, so unselected text boxes are not split or
             // re-rendered.
-            if (flet is RichTextBox)
+            if (oldElement is RichTextBox)
             {
-                (flet as RichTextBox).ContentChanged -= new ContentChangedEventHandler(CardFaceDesigner_ContentChanged);
+                (oldElement as RichTextBox).ContentChanged -= new ContentChangedEventHandler(CardFaceDesigner_ContentChanged);
             }
 
-            if (fnew is RichTextBox)
+            if (newElement is RichTextBox)
             {
-                (fnew as RichTextBox).ContentChanged += new ContentChangedEventHandler(CardFaceDesigner_ContentChanged);
+                (newElement as RichTextBox).ContentChanged += new ContentChangedEventHandler(CardFaceDesigner_ContentChanged);
             }
         }
 
@@ -114,7 +114,7 @@ namespace USHistoryFlashcards
         {
             // Splits are gathered first and applied afterwards, because rtb.Blocks cannot be
             // changed while it is being enumerated.
-            Dictionary<Block, string[]> ParaText = new Dictionary<Block, string[]>();
+            Dictionary<Block, string[]> paragraphLines = new Dictionary<Block, string[]>();
 
             foreach (Block p in rtb.Blocks)
             {
@@ -130,7 +130,7 @@ namespace USHistoryFlashcards
                         string[] lines = SplitRunOn(r.Text);
                         if (lines.Length > 1)
                         {
-                            ParaText.Add(p, lines);
+                            paragraphLines.Add(p, lines);
                             // Only the first run that splits is used; the whole paragraph is then
                             // replaced by that run's lines, so the text and formatting of its
                             // other runs are not carried over.
@@ -141,23 +141,23 @@ namespace USHistoryFlashcards
             }
 
             // Insert all paragraphs
-            foreach (var Block in ParaText.Keys)
+            foreach (var block in paragraphLines.Keys)
             {
-                int Index;
+                int index;
                 // Each new paragraph goes in right after the previous one, starting just after the
                 // original, so the lines keep their order and the original is removed last.
-                Index = rtb.Blocks.IndexOf(Block);
-                foreach (var split_sentence in ParaText[Block])
+                index = rtb.Blocks.IndexOf(block);
+                foreach (var line in paragraphLines[block])
                 {
-                    Paragraph np = new Paragraph();
+                    Paragraph paragraph = new Paragraph();
                     Run run = new Run();
-                    run.Text = split_sentence;
-                    np.Inlines.Add(run);
-                    rtb.Blocks.Insert(++Index, np);
+                    run.Text = line;
+                    paragraph.Inlines.Add(run);
+                    rtb.Blocks.Insert(++index, paragraph);
                 }
 
                 // Remove old paragraph
-                rtb.Blocks.Remove(Block);
+                rtb.Blocks.Remove(block);
             }
         }
 
@@ -204,7 +204,7 @@ namespace USHistoryFlashcards
                 {
                     if (d is CardFaceDesigner)
                     {
-                        Canvas uie;
+                        Canvas canvas;
 
                         (d as CardFaceDesigner).SelectedElement = null;
                         // Before the template is applied CanvasDisplay is null and nothing is
@@ -212,11 +212,11 @@ namespace USHistoryFlashcards
                         if (null != (d as CardFaceDesigner).CanvasDisplay)
                         {
                             (d as CardFaceDesigner).CanvasDisplay.Children.Clear();
-                            if (null != (uie = e.NewValue as Canvas))
+                            if (null != (canvas = e.NewValue as Canvas))
                             {
-                                (d as CardFaceDesigner).CanvasDisplay.Children.Add(uie);
+                                (d as CardFaceDesigner).CanvasDisplay.Children.Add(canvas);
                                 // CardFaceDesigner add all children to controller.
-                                foreach (FrameworkElement elem in uie.Children)
+                                foreach (FrameworkElement elem in canvas.Children)
                                 {
                                     (d as CardFaceDesigner).BorderController.Add(elem);
                                 }

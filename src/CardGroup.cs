@@ -49,9 +49,9 @@ namespace USHistoryFlashcards
 
                     // Clearing the group also clears each set, so saving the group marks its sets
                     // as saved.
-                    foreach (CardSet state in m_roCardSets)
+                    foreach (CardSet cardSet in m_roCardSets)
                     {
-                        state.IsDirty = false;
+                        cardSet.IsDirty = false;
                     }
                 }
             }
@@ -74,10 +74,10 @@ namespace USHistoryFlashcards
                     // The path is relative, so it matches only the CardSet elements of this group.
                     IEnumerable<XElement> collection = StorageElement.XPathSelectElements("CardSets/CardSet");
 
-                    foreach (XElement el in collection)
+                    foreach (XElement cardSetElement in collection)
                     {
-                        CardSet configElem = new CardSet(el, this);
-                        m_cardSets.Add(configElem);
+                        CardSet cardSet = new CardSet(cardSetElement, this);
+                        m_cardSets.Add(cardSet);
                     }
                     m_cardSetsLoaded = true;
                 }
@@ -98,11 +98,11 @@ namespace USHistoryFlashcards
             if (StorageElement.Element("CardSets") == null)
                 StorageElement.Add(new XElement("CardSets"));
             StorageElement.Element("CardSets").Add(elem);
-            CardSet configElem = new CardSet(elem, this);
-            m_cardSets.Add(configElem);
+            CardSet cardSet = new CardSet(elem, this);
+            m_cardSets.Add(cardSet);
             IsDirty = true;
 
-            return (configElem);
+            return cardSet;
         }
 
         public void RemoveCardSet(CardSet cardSet)

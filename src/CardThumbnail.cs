@@ -263,12 +263,12 @@ namespace USHistoryFlashcards
         //+----------------------------------------------------------------------------------------------------
         public static ImageSource RenderThumbnail(Canvas canvas)
         {
-            double cxThumnail = 165;
+            double cxThumbnail = 165;
             // 13:10 aspect ratio at 165 pixels wide: 165 * 10 / 13 = 126.92, which the int casts
             // later truncate to 126.
-            double cyThumbnail = (cxThumnail * 10) / 13;
+            double cyThumbnail = (cxThumbnail * 10) / 13;
 
-            return RenderThumbnail(canvas, cxThumnail, cyThumbnail);
+            return RenderThumbnail(canvas, cxThumbnail, cyThumbnail);
         }
 
         //+----------------------------------------------------------------------------------------------------
@@ -317,10 +317,10 @@ namespace USHistoryFlashcards
         {
             // Same 165 x 126 size as RenderThumbnail(Canvas), so the blank and rendered thumbnails
             // swap in without a size change.
-            double cxThumnail = 165;
-            double cyThumbnail = (cxThumnail * 10) / 13;
+            double cxThumbnail = 165;
+            double cyThumbnail = (cxThumbnail * 10) / 13;
 
-            WriteableBitmap newBitmap = new WriteableBitmap((int)cxThumnail, (int)cyThumbnail);
+            WriteableBitmap newBitmap = new WriteableBitmap((int)cxThumbnail, (int)cyThumbnail);
 
             return newBitmap;
         }

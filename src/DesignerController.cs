@@ -30,7 +30,7 @@ namespace USHistoryFlashcards
         }
         private static void SelectedElementChangedCallback(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            DesignerController ths = sender as DesignerController;
+            DesignerController controller = sender as DesignerController;
             {
                 FrameworkElement oldElem = e.OldValue as FrameworkElement;
                 if (oldElem != null)
@@ -46,7 +46,7 @@ namespace USHistoryFlashcards
                 FrameworkElement oldElem = e.OldValue as FrameworkElement;
                 if (oldElem != null)
                 {
-                    oldElem.SizeChanged -= ths.SelectedElementSizeChanged;
+                    oldElem.SizeChanged -= controller.SelectedElementSizeChanged;
                 }
             }
             {
@@ -56,18 +56,18 @@ namespace USHistoryFlashcards
                     // Only the current selection listens for size changes, so the bounding box
                     // follows resizes made from outside the designer; the old element was unhooked
                     // above so a deselected item no longer moves the box.
-                    ths.SelectedElement.SizeChanged += new SizeChangedEventHandler(ths.SelectedElementSizeChanged);
+                    controller.SelectedElement.SizeChanged += new SizeChangedEventHandler(controller.SelectedElementSizeChanged);
                 }
             }
 
             // The box is refreshed before listeners are told, so a handler that reads the box sees
             // it already at the new selection.
-            ths.UpdateSelectedElement();
+            controller.UpdateSelectedElement();
 
             // changed event
-            if (ths.SelectedElementChanged != null)
+            if (controller.SelectedElementChanged != null)
             {
-                ths.SelectedElementChanged(e.NewValue as FrameworkElement);
+                controller.SelectedElementChanged(e.NewValue as FrameworkElement);
             }
         }
 

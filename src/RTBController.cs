@@ -30,10 +30,10 @@ namespace USHistoryFlashcards
             // Handled, so Silverlight does not show its own context menu over this one.
             e.Handled = true;
             // A new menu is built on every right click, bound to this text box.
-            RTBContextMenu RTBcontextMenu = new RTBContextMenu(_rtb);
+            RTBContextMenu contextMenu = new RTBContextMenu(_rtb);
             // Position is taken relative to the root visual so the menu opens under the pointer
             // wherever the text box sits.
-            RTBcontextMenu.Show(e.GetPosition(Application.Current.RootVisual));
+            contextMenu.Show(e.GetPosition(Application.Current.RootVisual));
         }
     }
 }

@@ -82,17 +82,17 @@ namespace USHistoryFlashcards
         }
         public void BeginEdit()
         {
-            EditingBase editable1;
-            editable1 = SelectedItem as EditingBase;
+            EditingBase editable;
+            editable = SelectedItem as EditingBase;
 
-            if (editable1 != null)
+            if (editable != null)
             {
                 // F2 again during an edit leaves it as it is: its original text and handlers stay.
-                if (editable1.IsEditing)
+                if (editable.IsEditing)
                     return;
                 // The item is flagged as editing first so its template can show the text box
                 // before it is searched for.
-                editable1.IsEditing = true;
+                editable.IsEditing = true;
             }
             if (SelectedItem != null)
             {
