@@ -53,7 +53,7 @@ namespace USHistoryFlashcards
         }
         public static readonly DependencyProperty IsCardFrontProperty =
             DependencyProperty.Register("IsCardFront", typeof(bool), typeof(CardFaceDesigner), new PropertyMetadata(false,
-                delegate(DependencyObject d, DependencyPropertyChangedEventArgs e) { bool value = (bool)e.NewValue; }));
+                delegate(DependencyObject d, DependencyPropertyChangedEventArgs e) { }));
 
         public FrameworkElement SelectedElement
         {

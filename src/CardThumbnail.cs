@@ -75,7 +75,6 @@ namespace USHistoryFlashcards
         private static void OnCardFacePropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs ea)
         {
             CardThumbnail cardThumbnail = obj as CardThumbnail;
-            CardFace newValue = ea.NewValue as CardFace;
             cardThumbnail.OnCardFaceChanged();
         }
 

@@ -8,15 +8,13 @@ namespace USHistoryFlashcards
     {
         #region "Dependency Properties"
         /// <summary>
-        /// Default item height is 127; the change callback reads the new value but applies it
-        /// nowhere.
+        /// Default item height is 127; the change callback does nothing with the new value.
         /// </summary>
         public static readonly DependencyProperty ItemHeightProperty = DependencyProperty.Register("ItemHeight", typeof(double), typeof(CardThumbnailListBox), new PropertyMetadata(127d, OnItemHeightChanged));
         #endregion
 
         private static void OnItemHeightChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
-            var newHeight = (double)e.NewValue;
         }
 
         public double ItemHeight

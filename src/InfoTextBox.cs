@@ -28,7 +28,6 @@ namespace USHistoryFlashcards
         DependencyObject dependencyObject,
         DependencyPropertyChangedEventArgs eventArgs)
         {
-            var value = eventArgs.NewValue;
         }
 
         private void InfoTextBox_TextChanged(object sender, TextChangedEventArgs e)
