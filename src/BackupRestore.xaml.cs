@@ -60,15 +60,15 @@ namespace USHistoryFlashcards
 		/// file lies in the data folder, so it is counted twice, which only asks for more space.
 		/// Example: a 40,000-byte library file and one 5,000-byte image give 85,000.
 		/// </summary>
-		private static long CalculateHistorySize(StorageSystem storage, string parentPath)
+		private static long CalculateLibrarySize(StorageSystem storage, string parentPath)
 		{
 			long size = storage.GetFileSize(Path.Combine(parentPath, App.DATA_FILENAME));
-			string historyDirectory = Path.Combine(parentPath, App.DATA_DIR);
-			if(storage.DirectoryExists(historyDirectory))
+			string dataDirectory = Path.Combine(parentPath, App.DATA_DIR);
+			if(storage.DirectoryExists(dataDirectory))
 			{
-				foreach(string filename in storage.GetFileNames(historyDirectory))
+				foreach(string filename in storage.GetFileNames(dataDirectory))
 				{
-					size += storage.GetFileSize(Path.Combine(historyDirectory, filename));
+					size += storage.GetFileSize(Path.Combine(dataDirectory, filename));
 				}
 			}
 			return size;
@@ -102,7 +102,7 @@ namespace USHistoryFlashcards
 				// Free space is requested for the library file plus every file of the data folder
 				// before any work starts; if the request is refused, nothing is copied and false is
 				// returned.
-				long size = CalculateHistorySize(Storage.MainStorage, "");
+				long size = CalculateLibrarySize(Storage.MainStorage, "");
 				if(Storage.BackupStorage.RequestFreeSpace(size))
 				{
 					Title = "Backing up...";
@@ -163,14 +163,14 @@ namespace USHistoryFlashcards
 				// identical ticks finds this backup.
 				string pointPath = Path.Combine(backupsPath, DateTime.Now.Ticks.ToString());
 				Storage.BackupStorage.CreateDirectory(pointPath);
-				string historyBackupPath = Path.Combine(pointPath, App.DATA_DIR);
-				Storage.BackupStorage.CreateDirectory(historyBackupPath);
+				string dataBackupPath = Path.Combine(pointPath, App.DATA_DIR);
+				Storage.BackupStorage.CreateDirectory(dataBackupPath);
 				Storage.BackupStorage.CopyFrom(Storage.MainStorage, App.DATA_FILENAME, Path.Combine(pointPath, App.DATA_FILENAME));
 				// The data folder holds the library file (copied again here) and the imported
 				// images, so the point keeps both.
 				foreach(string filename in Storage.MainStorage.GetFileNames(App.DATA_DIR))
 				{
-					Storage.BackupStorage.CopyFrom(Storage.MainStorage, Path.Combine(App.DATA_DIR, filename), Path.Combine(historyBackupPath, filename));
+					Storage.BackupStorage.CopyFrom(Storage.MainStorage, Path.Combine(App.DATA_DIR, filename), Path.Combine(dataBackupPath, filename));
 					// Progress is counted per data folder file only; the library file copy above
 					// does not advance the bar, so Maximum equals the data folder's file count.
 					worker.ReportProgress(++done);
@@ -195,15 +195,15 @@ namespace USHistoryFlashcards
 				if(point != null)
 				{
 					string pointPath = Path.Combine(App.RESTORE_APP_DIRECTORY, point.Value.Ticks.ToString());
-					string historyPath = Path.Combine(pointPath, App.DATA_DIR);
-					long size = CalculateHistorySize(Storage.BackupStorage, pointPath);
+					string dataPath = Path.Combine(pointPath, App.DATA_DIR);
+					long size = CalculateLibrarySize(Storage.BackupStorage, pointPath);
 					// Main storage is asked for a total size equal to the backup's contents,
 					// because the restore replaces what is there instead of adding to it.
 					if(Storage.MainStorage.RequestTotalSpace(size))
 					{
 						Title = "Restoring...";
 						progressBar.Minimum = 0;
-						progressBar.Maximum = Storage.BackupStorage.GetFileNames(historyPath).Count();
+						progressBar.Maximum = Storage.BackupStorage.GetFileNames(dataPath).Count();
 						progressBar.Value = 0;
 						BackgroundWorker worker = new BackgroundWorker();
 						worker.WorkerReportsProgress = true;
@@ -249,16 +249,16 @@ namespace USHistoryFlashcards
 			{
 				DateTime? point = (DateTime?)e.Argument;
 				string pointPath = Path.Combine(App.RESTORE_APP_DIRECTORY, point.Value.Ticks.ToString());
-				string mainPath = Path.Combine(pointPath, App.DATA_DIR);
+				string dataPath = Path.Combine(pointPath, App.DATA_DIR);
 				// The live library file and data folder are deleted before anything is copied
 				// back, so a failure partway through leaves main storage with only the files
 				// copied so far.
 				Storage.MainStorage.DeleteFile(App.DATA_FILENAME);
 				Storage.MainStorage.DeleteDirectory(App.DATA_DIR);
 				Storage.MainStorage.CreateDirectory(App.DATA_DIR);
-				foreach(string filename in Storage.BackupStorage.GetFileNames(mainPath))
+				foreach(string filename in Storage.BackupStorage.GetFileNames(dataPath))
 				{
-					Storage.MainStorage.CopyFrom(Storage.BackupStorage, Path.Combine(mainPath, filename), Path.Combine(App.DATA_DIR, filename));
+					Storage.MainStorage.CopyFrom(Storage.BackupStorage, Path.Combine(dataPath, filename), Path.Combine(App.DATA_DIR, filename));
 					worker.ReportProgress(++done);
 				}
 				Storage.MainStorage.CopyFrom(Storage.BackupStorage, Path.Combine(pointPath, App.DATA_FILENAME), App.DATA_FILENAME);
@@ -281,10 +281,10 @@ namespace USHistoryFlashcards
 				if(point != null)
 				{
 					string pointPath = Path.Combine(App.RESTORE_APP_DIRECTORY, point.Value.Ticks.ToString());
-					string historyPath = Path.Combine(pointPath, App.DATA_DIR);
+					string dataPath = Path.Combine(pointPath, App.DATA_DIR);
 					Title = "Deleting...";
 					progressBar.Minimum = 0;
-					progressBar.Maximum = Storage.BackupStorage.GetFileNames(historyPath).Count();
+					progressBar.Maximum = Storage.BackupStorage.GetFileNames(dataPath).Count();
 					progressBar.Value = 0;
 					BackgroundWorker worker = new BackgroundWorker();
 					worker.WorkerReportsProgress = true;
@@ -327,10 +327,10 @@ namespace USHistoryFlashcards
 			{
 				DateTime? point = (DateTime?)e.Argument;
 				string pointPath = Path.Combine(App.RESTORE_APP_DIRECTORY, point.Value.Ticks.ToString());
-				string historyPath = Path.Combine(pointPath, App.DATA_DIR);
-				foreach(string filename in Storage.BackupStorage.GetFileNames(historyPath))
+				string dataPath = Path.Combine(pointPath, App.DATA_DIR);
+				foreach(string filename in Storage.BackupStorage.GetFileNames(dataPath))
 				{
-					Storage.BackupStorage.DeleteFile(Path.Combine(historyPath, filename));
+					Storage.BackupStorage.DeleteFile(Path.Combine(dataPath, filename));
 					worker.ReportProgress(++done);
 				}
 				Storage.BackupStorage.DeleteDirectory(pointPath);
@@ -351,7 +351,7 @@ namespace USHistoryFlashcards
 			bool result = false;
 			try
 			{
-				long size = CalculateHistorySize(StorageSystemLocal.Instance, "");
+				long size = CalculateLibrarySize(StorageSystemLocal.Instance, "");
 				if(StorageSystemIsolated.Instance.RequestTotalSpace(size))
 				{
 					Title = "Importing...";
@@ -430,7 +430,7 @@ namespace USHistoryFlashcards
 		{
 			try
 			{
-				long size = CalculateHistorySize(StorageSystemIsolated.Instance, "");
+				long size = CalculateLibrarySize(StorageSystemIsolated.Instance, "");
 				if(StorageSystemLocal.Instance.RequestTotalSpace(size))
 				{
 					Title = "Exporting...";
