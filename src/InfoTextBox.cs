@@ -53,9 +53,9 @@ namespace USHistoryFlashcards
             PlaceholderTextBlock = (TextBlock)GetTemplateChild("PlaceholderText");
         }
 
-        private void Loaded(string r)
+        private void UpdatePlaceholder(string text)
         {
-            if (string.IsNullOrEmpty(r))
+            if (string.IsNullOrEmpty(text))
             {
                 PlaceholderTextBlock.Visibility = Visibility.Visible;
             }

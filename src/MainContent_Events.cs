@@ -645,8 +645,8 @@ namespace USHistoryFlashcards
             TreeView tv = new TreeView();
             // The dialog shares the storage browser's tree source, so it lists the same sets.
             tv.ItemsSource = StorageBrowser.TreeViewStorage.ItemsSource;
-            tv.ItemContainerStyle = (Style)(Application.Current as App).Resources["TreeViewItemStyleSpacing"];
-            tv.ItemTemplate = (DataTemplate)(Application.Current as App).Resources["CardSetTemplate"];
+            tv.ItemContainerStyle = (Style)Application.Current.Resources["TreeViewItemStyleSpacing"];
+            tv.ItemTemplate = (DataTemplate)Application.Current.Resources["CardSetTemplate"];
             grid.Children.Add(tv);
 
             Button btn = new Button() { Content = "OK", HorizontalAlignment = HorizontalAlignment.Center };
