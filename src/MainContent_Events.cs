@@ -26,7 +26,8 @@ namespace USHistoryFlashcards
 
         void RootPanel_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Delete)
+            // Delete inside a text box only edits its text; elsewhere it deletes the selected cards.
+            if (e.Key == Key.Delete && !(e.OriginalSource is TextBox || e.OriginalSource is RichTextBox))
             {
                 DeleteCardCommand c = Resources["deleteCardCommand"] as DeleteCardCommand;
                 c.Execute(ThumbnailList.ListBoxCardThumbnails.SelectedItems);
