@@ -207,11 +207,11 @@ namespace USHistoryFlashcards
         /// </summary>
         void AddToDesignerAndSelect(FrameworkElement element, CardFaceDesigner designer = null)
         {
-            // Without a designer argument the currently selected face is used; at least one face
-            // must have been clicked first.
+            // Without a designer argument the currently selected face is used, or the front face
+            // when no face has been clicked yet.
             if (designer == null)
             {
-                designer = selectedDesigner;
+                designer = selectedDesigner ?? DesignerFront;
             }
 
             designer.Add(element);
